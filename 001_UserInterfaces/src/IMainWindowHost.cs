@@ -1,0 +1,19 @@
+using Avalonia.Input;
+using User.Interfaces.Models;
+
+namespace User.Interfaces;
+
+// MainWindow should implement
+public interface IMainWindowHost
+{    
+    void SetPause(SPlaylistItem id);
+    
+    void SetPlay(SPlaylistItem id, int? position);
+
+    void SetClear();
+    
+    /// <summary>
+    /// Lets pointer presses on the window be handled by the host.
+    /// </summary>
+    void ExecutePointerPressed(PointerPressedEventArgs e);
+}
