@@ -1,5 +1,4 @@
 using TypeGen.Core.TypeAnnotations;
-using User.Common;
 using User.Interfaces.Models;
 
 namespace User.Interfaces {

@@ -15,8 +15,11 @@ public enum OverlayType
 [ExportTsEnum]
 public enum OverlayAnimate
 {
-    Start,
-    StartEnd
+    None,
+    Forward,
+    ForwardBackward,
+    BackwardForward,
+    Full
 }
 
 [ExportTsEnum]

@@ -23,7 +23,7 @@ namespace User.Interfaces.Models
         /// <summary>
         /// Ties count as portrait, so a square or 0x0 item gives Portrait.
         /// </summary>
-        public PlayOrientation GetOrientation() => Width > Height ? PlayOrientation.Landscape : PlayOrientation.Portrait;
+        public PlayOrientation GetOrientation() => Width > Height ? PlayOrientation.Horizontal : PlayOrientation.Vertical;
 
         /// <summary>
         /// Bitrate is divided by 1024, so 8192 shows as "8.00 Mbps".

@@ -9,7 +9,7 @@ internal static class FileExtensions
 	/// The last path segment is passed as a search pattern, so it may be a plain name or a wildcard
 	/// mask; subfolders are not searched.
 	/// </summary>
-	public static void Delete(String fileNameOrMask, ILogger logger)
+	public static void Delete(this String fileNameOrMask, ILogger logger)
 	{
 		var folder = Path.GetDirectoryName(fileNameOrMask);
 

@@ -3,9 +3,6 @@ using System.Text.Json;
 using Microsoft.Extensions.Logging;
 using SkiaSharp;
 using CSharpFunctionalExtensions;
-using Common.Interfaces;
-using static Common.Models.QueueMessages;
-using static Common.Models.MediaMessages;
 using Common;
 using Shared;
 

@@ -97,14 +97,14 @@ public sealed class BackendSyncClient(
                         remoteFile.Properties.BitRate,
                         remoteFile.Properties.FrameRate,
                         remoteFile.Properties.Duration,
-                        LinkUri: null,
+                        Type: null,
                         remoteFile.Properties.Width, 
                         remoteFile.Properties.Height, 
-                        Animate: false,
-                        Enabled: false,
-                        Mode: OverlayAnimate.Full,
-                        OverlayUID: remoteFile.OverlayUID is null ? null : remoteFile.OverlayUID.ToString(),
-                        Subtitle: null,
+                        IsCamera: false,
+                        Disabled: false,
+                        OverlayAnimation: OverlayAnimate.Full,
+                        AttachedOverlayID: remoteFile.OverlayUID is null ? null : remoteFile.OverlayUID.ToString(),
+                        CameraSettings: null,
                         new SItemRemote(remoteFile.UID, libraryUID)
                     )
                 ]

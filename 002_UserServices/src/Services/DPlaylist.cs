@@ -1,5 +1,4 @@
 using System;
-using User.Services.Services.Common;
 
 namespace User.Services.Services
 {

@@ -1,6 +1,6 @@
 using TypeGen.Core.TypeAnnotations;
 
-namespace Common.Messages;
+namespace Common;
 
 [ExportTsInterface]
 public sealed record ScreenChangeStateMessage(string ID, bool State, double CurrentTime, [property: TsOptional] double? Duration, int Volume = 100)
