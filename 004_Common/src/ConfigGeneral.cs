@@ -10,4 +10,5 @@ public class ConfigGeneral
     public string PlaylistPath { get; set; }
     public string[] ExternalStorages { get; set; }
     public string ServerUrl { get; set; }
+    public string PingAddress { get; set; }
 }

@@ -59,7 +59,7 @@ namespace TortaDex.Controllers
 		[Microsoft.AspNetCore.Mvc.HttpGet]
 		[Microsoft.AspNetCore.Mvc.Route("")]
 		public User.Interfaces.JOverlaysModel Get() {
-			return User.Interfaces.JOverlaysModel.From(overlaysRepository.Load());
+			return global::User.Interfaces.JOverlaysModel.From(overlaysRepository.Load());
 		}
 		
 		[Microsoft.AspNetCore.Mvc.HttpDelete]

@@ -23,7 +23,7 @@ namespace TortaDex.Controllers
 		[Microsoft.AspNetCore.Mvc.HttpGet]
 		[Microsoft.AspNetCore.Mvc.Route("")]
 		public User.Interfaces.JPlaylistModel Get([Microsoft.AspNetCore.Mvc.FromServices] User.Services.Helpers.YTQueueDownloader queueDownloader) {
-			var result = User.Interfaces.JPlaylistModel.From(repo.Load());
+			var result = global::User.Interfaces.JPlaylistModel.From(repo.Load());
 			
 			// Drive names are compared by exact string, so a location whose root is spelled
 			// differently yields no drive and storage reports 0 and 0.

@@ -9,4 +9,4 @@ namespace TortaDex.Models;
 /// Represents a generic api call model /vlc/add_link
 /// </summary> 
 [ExportTsInterface]
-public sealed record JAddLinkModel([Required] string Link, PlaylistLinkType Type = MEDIA);
+public sealed record JAddLinkModel([Required] string Link, PlaylistLinkType Type = Youtube);

@@ -62,7 +62,7 @@ public partial class OverlayWindow : Window
         {
             // A new Ping is created and disposed on every one-second tick.
             using var ping = new Ping();
-            var r = await ping.SendPingAsync(IPAddress.Parse("8.8.8.8"));
+            var r = await ping.SendPingAsync(IPAddress.Parse(config.PingAddress));
             
             // The status text is set on the UI thread, e.g. "Internet: Online, RTT: 12 ms".
             await Dispatcher.UIThread.InvokeAsync(() => viewModel.InternetStatus = "Internet: "+ (r.Status == IPStatus.Success ? $"Online, RTT: {r.RoundtripTime} ms" : $"Offline ({r.Status})"));
@@ -199,7 +199,7 @@ public partial class OverlayWindow : Window
 
                 viewModel.Overlay = bitmap;
             } break;
-            case OverlayType.GIF:
+            case OverlayType.Video:
             {
                 try
                 {
