@@ -11,7 +11,6 @@ using Shared;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.SignalR.Client;
 using System.Text.Json;
-using Common.Server;
 using User.Interfaces;
 
 namespace User.Services.Services
@@ -28,7 +27,7 @@ namespace User.Services.Services
         private readonly ILogger<BackendClient> logger;
 
         /// <summary>
-        /// SystemInfo is accepted but not used by this constructor.
+        /// SystemInfo gives the device fingerprint, sent as the bearer token.
         /// </summary>
         public BackendClient(HttpClient c, ConfigGeneral config,
                             SystemInfo systemInfo,
@@ -37,7 +36,7 @@ namespace User.Services.Services
             httpClient = c;
             this.logger = logger;
 
-            deviceFingerprint = "DEVICE_FINGERPRINT_PLACEHOLDER";
+            deviceFingerprint = systemInfo.DeviceFingerprint;
             // All requests go under "<ServerUrl>/api/device"; a ServerUrl ending in "/" gives a
             // double slash.
             serverUrl = config.ServerUrl + "/api/device";

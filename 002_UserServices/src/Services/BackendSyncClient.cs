@@ -123,11 +123,11 @@ public sealed class BackendSyncClient(
             if (actualRemoteIds.Contains(localFileNameOnly, StringComparer.OrdinalIgnoreCase)) continue;
             logger.LogWarning("[{0}] Video not in remote playlist, removing", remoteItem.ID);
             // Deletes every file sharing the item's ID as its base name, whatever the extension.
-            Path.Combine(config.VideoLocation, remoteItem.ID + ".*").Delete(logger);
+            Path.Combine(config.VideoLocation, localFileNameOnly + ".*").Delete(logger);
             localPlaylist = localPlaylist with {
                 Items = [.. localPlaylist.Items.Where(p => p.ID != remoteItem.ID)]
             };
-            Path.Combine(config.VideoLocation, remoteItem.ID + ".*").Delete(logger);
+            Path.Combine(config.VideoLocation, localFileNameOnly + ".*").Delete(logger);
         }
         // Saved once after the loop. Everything removed above is written in this one call.
         playlistRepository.Save(localPlaylist);
@@ -178,11 +178,11 @@ public sealed class BackendSyncClient(
             string localFileNameOnly = Path.GetFileNameWithoutExtension(Path.Combine(localLocation, remoteItem.ID));
             if (actualRemoteIds.Contains(localFileNameOnly, StringComparer.OrdinalIgnoreCase)) continue;
             logger.LogWarning("[{0}] Overlay not in remote playlist, removing", remoteItem.ID);
-            Path.Combine(localLocation, remoteItem.ID + ".*").Delete(logger);
+            Path.Combine(localLocation, localFileNameOnly + ".*").Delete(logger);
             localPlaylist = localPlaylist with {
                 Items = [.. localPlaylist.Items.Where(p => p.ID != remoteItem.ID)]
             };
-            Path.Combine(localLocation, remoteItem.ID + ".*").Delete(logger);
+            Path.Combine(localLocation, localFileNameOnly + ".*").Delete(logger);
         }
         overlaysRepository.Save(localPlaylist);
         return Result.Success();

@@ -2,6 +2,9 @@ using Common;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.DependencyInjection;
+using Quartz;
+using User.Services.Jobs;
 
 namespace User.Services.Services;
 
@@ -14,6 +17,7 @@ public class SignalRClient : IHostedService
 	private readonly ConfigGeneral config;
 	private readonly SystemInfo systemInfo;
 	private readonly ILogger<SignalRClient> logger;
+	private readonly IServiceProvider serviceProvider;
 	private HubConnection connection;
 
 	public SignalRClient(ConfigGeneral config, SystemInfo systemInfo, MassTransit.IBus bus, IServiceProvider serviceProvider, ILogger<SignalRClient> logger)
@@ -21,6 +25,7 @@ public class SignalRClient : IHostedService
 		this.config = config;
 		this.systemInfo = systemInfo;
 		this.logger = logger;
+		this.serviceProvider = serviceProvider;
 	}
 
 	public async Task StartAsync(CancellationToken cancellationToken)
@@ -35,6 +40,7 @@ public class SignalRClient : IHostedService
 
 		connection.On("deviceLibraryChanged", async () =>
 		{
+			await DevicePlaylistSyncJob.Schedule(await serviceProvider.GetRequiredService<ISchedulerFactory>().GetScheduler(), logger);
 		});
 
 		// Closed fires once automatic reconnect gives up, so a manual start is needed here; the
