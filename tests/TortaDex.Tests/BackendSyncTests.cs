@@ -1,0 +1,87 @@
+using System.Net;
+using System.Net.Http.Json;
+using Microsoft.Extensions.DependencyInjection;
+using User.Interfaces;
+using User.Interfaces.Models;
+using User.Services.Services;
+
+namespace TortaDex.Tests;
+
+public class BackendSyncTests
+{
+    private static readonly Guid library = Guid.NewGuid(), first = Guid.NewGuid(), second = Guid.NewGuid(), overlay = Guid.NewGuid();
+
+    /// <summary>
+    /// Stands in for the central server: the device's playlist, then the files it names.
+    /// </summary>
+    private sealed class Server : HttpMessageHandler
+    {
+        public DPlaylist Playlist = new(library,
+            [video(first), video(second)],
+            [new DOverlayItem(overlay, DateTime.UtcNow, "logo.png", $"http://server/files/{overlay}.png", $"http://server/files/{overlay}.thumb.png", new DOverlayProperties(3, 40, 30), OverlayType.Image)],
+            DPlaylistState.OK);
+
+        private static DVideoItem video(Guid uid) =>
+            new(uid, DateTime.UtcNow, $"{uid}.name.mp4", $"http://server/files/{uid}.mp4", $"http://server/files/{uid}.jpg", new DVideoItemProperties(3, 10, 640, 360, "h264", "yuv420p", 25, 1000), null);
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            Task.FromResult(request.RequestUri!.AbsolutePath == "/api/device/playlist"
+                ? new HttpResponseMessage(HttpStatusCode.OK) { Content = JsonContent.Create(Playlist) }
+                : new HttpResponseMessage(HttpStatusCode.OK) { Content = new ByteArrayContent([1, 2, 3]) });
+    }
+
+    private static async Task<(TestApp, Server, string)> start()
+    {
+        var server = new Server();
+        var app = TestApp.Start(s =>
+        {
+            s.AddHttpClient<BackendClient>().ConfigurePrimaryHttpMessageHandler(() => server);
+            s.AddHttpClient<BackendSyncClient>().ConfigurePrimaryHttpMessageHandler(() => server);
+        });
+        (await app.Upload("api/files/upload", app.Clip(320, 240, "local.mp4"))).EnsureSuccessStatusCode();
+        return (app, server, (await app.Playlist()).Items.Single().ID);
+    }
+
+    [Fact]
+    public async Task Library_videos_and_overlays_are_added_and_removed_with_their_files()
+    {
+        var (app, server, local) = await start();
+        await using var _ = app;
+
+        Assert.True((await app.Get<BackendSyncClient>().Process(CancellationToken.None)).IsSuccess);
+
+        var playlist = app.Get<IPlaylistRepository>().Load();
+        Assert.Equal(library, playlist.LibraryUID);
+        Assert.Equal([local, $"{first}.mp4", $"{second}.mp4"], playlist.Items.Select(p => p.ID));
+        Assert.Equal(new SItemRemote(second, library), playlist.Items[2].Remote);
+        Assert.Equal($"{second}.jpg", playlist.Items[2].Thumbnail);
+        var overlays = app.Get<IOverlaysRepository>().Load();
+        Assert.Equal((library, $"{overlay}.png", new SItemRemote(overlay, library)), (overlays.LibraryUID, overlays.Items.Single().ID, overlays.Items.Single().Remote));
+        Assert.True(File.Exists(Path.Combine(app.Overlays, $"{overlay}.thumb.png")));
+
+        server.Playlist = server.Playlist with { Videos = server.Playlist.Videos[..1] };
+        Assert.True((await app.Get<BackendSyncClient>().Process(CancellationToken.None)).IsSuccess);
+
+        Assert.Equal([local, $"{first}.mp4"], app.Get<IPlaylistRepository>().Load().Items.Select(p => p.ID));
+        Assert.Empty(Directory.GetFiles(app.Videos, $"{second}.*"));
+        Assert.Equal(2, Directory.GetFiles(app.Videos, $"{first}.*").Length);
+    }
+
+    [Fact]
+    public async Task A_detached_device_drops_the_library_and_keeps_its_own_items()
+    {
+        var (app, server, local) = await start();
+        await using var _ = app;
+        await app.Get<BackendSyncClient>().Process(CancellationToken.None);
+
+        server.Playlist = server.Playlist with { State = DPlaylistState.Detached };
+        Assert.True((await app.Get<BackendSyncClient>().Process(CancellationToken.None)).IsSuccess);
+
+        var playlist = app.Get<IPlaylistRepository>().Load();
+        Assert.Null(playlist.LibraryUID);
+        Assert.Equal([local], playlist.Items.Select(p => p.ID));
+        Assert.Empty(app.Get<IOverlaysRepository>().Load().Items);
+        Assert.False(File.Exists(Path.Combine(app.Videos, $"{first}.mp4")));
+        Assert.Empty(Directory.GetFiles(app.Overlays));
+    }
+}
