@@ -79,6 +79,7 @@ public partial class OverlayWindow : Window
     {
         if (viewModel.FrameStore is null) return;
         var res = viewModel.FrameStore.MoveToNextFrame();
+        InvalidateVisual();
         if (!res)
         {
             switch (animation)
@@ -115,6 +116,7 @@ public partial class OverlayWindow : Window
     {
         if (viewModel.FrameStore is null) return;
         var res = viewModel.FrameStore.MoveToPrevFrame();
+        InvalidateVisual();
         if (!res)
         {
             switch (animation)
