@@ -189,20 +189,20 @@ namespace User.Services
             var newItem = new SPlaylistItem(
                 ID: cameraName,                                         // имя камеры как ID
                 FileName: cameraName,                                   // имя камеры как FileName
-                Thumbnail: null,                                  // нет превью
-                Length: 0,                                               // размер не известен
+                Thumbnail: null,                                        // нет превью
+                Length: 0,                                              // размер не известен
                 Added: DateTime.UtcNow,                                 // текущее время
                 Bitrate: streamInfo?.Bitrate ?? 0,                     // битрейт из информации о потоке
                 Framerate: 0,                                          // частота кадров не известна
                 Duration: playTime,                                    // время показа из настроек
-                Type: null,                                        // не ссылка на Youtube
+                Type: null,                                            // не ссылка на Youtube
                 Width: streamInfo?.Width ?? 0,                         // ширина из информации о потоке
                 Height: streamInfo?.Height ?? 0,                       // высота из информации о потоке
                 IsCamera: true,                                        // это камера
                 Disabled: false,                                       // активна
-                OverlayAnimation: OverlayAnimate.None,                   // без анимации
-                AttachedOverlayID: null,                                     // без оверлея
-                CameraSettings: cameraUrl,                                        // URL потока
+                OverlayAnimation: OverlayAnimate.None,                 // без анимации
+                AttachedOverlayID: null,                               // без оверлея
+                CameraSettings: cameraUrl,                             // URL потока
                 null
                 );
 
