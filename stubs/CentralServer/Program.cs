@@ -93,16 +93,17 @@ static (int, int, double) probe(string path)
 }
 
 static byte[] thumbnail(string path, string codec) =>
-    Encoding.Latin1.GetBytes(run("ffmpeg", "-v", "error", "-i", path, "-frames:v", "1", "-vf", "scale=320:-2", "-f", "image2pipe", "-c:v", codec, "-"));
+    run("ffmpeg", "-v", "error", "-i", path, "-frames:v", "1", "-vf", "scale=320:-2", "-f", "image2pipe", "-c:v", codec, "-");
 
-static string run(string program, params string[] args)
+static byte[] run(string program, params string[] args)
 {
-    var psi = new ProcessStartInfo(program) { RedirectStandardOutput = true, StandardOutputEncoding = Encoding.Latin1 };
+    var psi = new ProcessStartInfo(program) { RedirectStandardOutput = true };
     foreach (var arg in args) psi.ArgumentList.Add(arg);
     using var process = Process.Start(psi)!;
-    var output = process.StandardOutput.ReadToEnd();
+    using var output = new MemoryStream();
+    process.StandardOutput.BaseStream.CopyTo(output);
     process.WaitForExit();
-    return output;
+    return output.ToArray();
 }
 
 sealed class DeviceHub : Hub;
