@@ -41,7 +41,7 @@ internal sealed class ExternalStorageRepository : IExternalStorageRepository
 		return new JExternalStorages(this.config.ExternalStorages.Where(Directory.Exists).Select(es => new JExternalStorageItems(
 			es,
 			this.storageInfo.GetSpaceInfo(Path.GetPathRoot(Path.GetFullPath(es))!),
-			videoFiles(es).Select(p => new JExternalStorageItem(p.Name, Path.GetRelativePath(es, p.FullName), p.Length, p.CreationTimeUtc, progress(es, Path.GetRelativePath(es, p.FullName)))).ToArray()
+			videoFiles(es).Select(p => new JExternalStorageItem(p.Info.Name, p.FileName, p.Info.Length, p.Info.CreationTimeUtc, progress(es, p.FileName))).ToArray()
 		)).ToArray());
 	}
 
@@ -50,7 +50,7 @@ internal sealed class ExternalStorageRepository : IExternalStorageRepository
 		if (!this.config.ExternalStorages.Contains(item.ES) || !Directory.Exists(item.ES))
 			return Result.Failure("Unknown storage: " + item.ES);
 
-		var file = videoFiles(item.ES).FirstOrDefault(p => Path.GetRelativePath(item.ES, p.FullName) == item.FileName);
+		var file = videoFiles(item.ES).FirstOrDefault(p => p.FileName == item.FileName).Info;
 		if (file == null)
 			return Result.Failure("File not found: " + item.FileName);
 
@@ -177,7 +177,11 @@ internal sealed class ExternalStorageRepository : IExternalStorageRepository
 			return this.queue.FirstOrDefault(p => p.ES == es && p.FileName == fileName)?.Progress;
 	}
 
-	private static IEnumerable<FileInfo> videoFiles(string es) =>
+	/// <summary>
+	/// The storage's video files, each with its path within the storage.
+	/// </summary>
+	private static IEnumerable<(FileInfo Info, string FileName)> videoFiles(string es) =>
 		new DirectoryInfo(es).EnumerateFiles("*", new EnumerationOptions { RecurseSubdirectories = true, IgnoreInaccessible = true })
-			.Where(p => Consts.SUPPORTED_VIDEO_EXTENSIONS.Contains(p.Extension.ToLowerInvariant()));
+			.Where(p => Consts.SUPPORTED_VIDEO_EXTENSIONS.Contains(p.Extension.ToLowerInvariant()))
+			.Select(p => (p, Path.GetRelativePath(es, p.FullName)));
 }
