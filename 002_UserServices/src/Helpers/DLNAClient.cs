@@ -21,9 +21,12 @@ namespace User.Services.Helpers
                 using var response = await http.GetAsync($"http://{host}/");
                 if (response.IsSuccessStatusCode) return HostScanState.Anonymous;
 
-                var schemes = response.Headers.WwwAuthenticate.Select(p => p.Scheme).ToArray();
-                if (response.StatusCode == HttpStatusCode.Unauthorized && schemes.Contains("Basic", StringComparer.OrdinalIgnoreCase)) return HostScanState.BasicAuth;
-                if (response.StatusCode == HttpStatusCode.Unauthorized && schemes.Contains("Digest", StringComparer.OrdinalIgnoreCase)) return HostScanState.DigestAuth;
+                if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    var schemes = response.Headers.WwwAuthenticate.Select(p => p.Scheme).ToArray();
+                    if (schemes.Contains("Basic", StringComparer.OrdinalIgnoreCase)) return HostScanState.BasicAuth;
+                    if (schemes.Contains("Digest", StringComparer.OrdinalIgnoreCase)) return HostScanState.DigestAuth;
+                }
             }
             catch (Exception)
             {
