@@ -72,8 +72,8 @@ public partial class OverlayWindow : Window
 
     /// <summary>
     /// Runs only while a frame store exists. When the last frame is reached, the mode decides what
-    /// happens: Forward clears the overlay, and ForwardBackward pauses 2 s and hands over to the
-    /// backward timer.
+    /// happens: Forward, None and Full clear the overlay, and ForwardBackward pauses 2 s and hands
+    /// over to the backward timer.
     /// </summary>
     private async void gifTimerForw_Tick(object? sender, EventArgs e)
     {
@@ -85,6 +85,8 @@ public partial class OverlayWindow : Window
             switch (animation)
             {
                 case OverlayAnimate.Forward:
+                case OverlayAnimate.None:
+                case OverlayAnimate.Full:
                 {
                     clearOverlay();
                     break;
