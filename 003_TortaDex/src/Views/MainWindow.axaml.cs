@@ -492,6 +492,7 @@ public partial class MainWindow : Window, IMainWindowHost
 
     private void onNextLink(SPlaylistItem item)
     {
+        mediaPlayer!.Stop();
         viewModel.CurrentView = CurrentView.WebView;
         // The local page receives the item ID as its src parameter.
         webView.Navigate(new Uri($"http://localhost/youtube.html?src={item.ID}"));
