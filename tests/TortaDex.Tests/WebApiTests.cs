@@ -52,6 +52,7 @@ public class WebApiTests
         var ids = (await app.Playlist()).Items.Select(p => p.ID).ToArray();
 
         Assert.Equal(ids[1], (await app.Client.GetFromJsonAsync<JGetNextItemModel>($"api/playlist/next/{ids[0]}"))!.NextID);
+        Assert.Equal(ids[0], (await app.Client.GetFromJsonAsync<JGetNextItemModel>("api/playlist/next"))!.NextID);
 
         (await app.Client.PostAsJsonAsync("api/playlist/settings", new JChangeSettingsModel(true, PlayOrientation.Vertical))).EnsureSuccessStatusCode();
         (await app.Client.PostAsJsonAsync("api/playlist/changeState", new JChangeStateModel([ids[1]]))).EnsureSuccessStatusCode();

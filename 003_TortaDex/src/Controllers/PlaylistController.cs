@@ -86,7 +86,7 @@ namespace TortaDex.Controllers
 		[Microsoft.AspNetCore.Mvc.HttpGet]
 		[Microsoft.AspNetCore.Mvc.Route("next/{id}")]
 		[Microsoft.AspNetCore.Mvc.Route("next")]
-		public User.Interfaces.JGetNextItemModel Next(string id) {
+		public User.Interfaces.JGetNextItemModel Next(string? id) {
 			// With no id the route "next" still matches; a null result yields a model with a null
 			// ID.
 			return new User.Interfaces.JGetNextItemModel(playlistService.GetNext(id)?.ID);
