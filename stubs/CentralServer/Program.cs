@@ -2,8 +2,10 @@
 // library folder (videos/ and overlays/) to every device, as the folder is at each request, and
 // tells the connected devices when it changes:
 //   GET /api/device/playlist   the device's DPlaylist; State NoLibrary while the folder is missing
-//   GET /files/<UID><ext>      a library file; <UID>.jpg and <UID>.thumb.png are its thumbnail
+//   GET /files/<UID><ext>      a library video; an overlay is served at its bare /files/<UID>, as
+//                              the device looks it up; <UID>.jpg and <UID>.thumb.png are thumbnails
 //   /hubs/device               SignalR hub that sends "deviceLibraryChanged"
+// A video's overlay is the one in overlays/ with the same base name (videos/lobby.mp4, overlays/lobby.gif).
 // dotnet run --project stubs/CentralServer -- --urls http://127.0.0.1:5080 --library DIR
 using System.Diagnostics;
 using System.Security.Cryptography;
@@ -33,12 +35,13 @@ app.MapGet("/api/device/playlist", (HttpRequest request) =>
         {
             var (width, height, duration) = probe(f.FullName);
             return new DVideoItem(uid(f.FullName), f.CreationTimeUtc, f.Name, $"{url}{uid(f.FullName)}{f.Extension}", $"{url}{uid(f.FullName)}.jpg",
-                new DVideoItemProperties(f.Length, (int)duration, width, height, "", "", 0, 0), null);
+                new DVideoItemProperties(f.Length, (int)duration, width, height, "", "", 0, 0),
+                files("overlays").Where(o => Path.GetFileNameWithoutExtension(o.Name) == Path.GetFileNameWithoutExtension(f.Name)).Select(o => (Guid?)uid(o.FullName)).FirstOrDefault());
         }).ToArray(),
         files("overlays").Select(f =>
         {
             var (width, height, _) = probe(f.FullName);
-            return new DOverlayItem(uid(f.FullName), f.CreationTimeUtc, f.Name, $"{url}{uid(f.FullName)}{f.Extension}", $"{url}{uid(f.FullName)}.thumb.png",
+            return new DOverlayItem(uid(f.FullName), f.CreationTimeUtc, f.Name, $"{url}{uid(f.FullName)}", $"{url}{uid(f.FullName)}.thumb.png",
                 new DOverlayProperties(f.Length, width, height), Consts.SUPPORTED_VIDEO_EXTENSIONS.Contains(f.Extension.ToLowerInvariant()) ? OverlayType.Video : OverlayType.Image);
         }).ToArray(),
         Directory.Exists(library) ? DPlaylistState.OK : DPlaylistState.NoLibrary);
@@ -49,7 +52,7 @@ app.MapGet("/files/{name}", (string name) =>
     foreach (var f in files("videos").Concat(files("overlays")))
     {
         var id = uid(f.FullName).ToString();
-        if (name == id + f.Extension) return Results.File(f.FullName);
+        if (name == id + (f.Directory!.Name == "overlays" ? "" : f.Extension)) return Results.File(f.FullName);
         if (name == id + ".jpg") return Results.File(thumbnail(f.FullName, "mjpeg"), "image/jpeg");
         if (name == id + ".thumb.png") return Results.File(thumbnail(f.FullName, "png"), "image/png");
     }

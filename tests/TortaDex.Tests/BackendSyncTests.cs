@@ -9,7 +9,7 @@ namespace TortaDex.Tests;
 
 public class BackendSyncTests
 {
-    private static readonly Guid library = Guid.NewGuid(), first = Guid.NewGuid(), second = Guid.NewGuid(), overlay = Guid.NewGuid();
+    private static readonly Guid library = Guid.NewGuid(), first = Guid.NewGuid(), second = Guid.NewGuid(), overlay = Guid.NewGuid(), animation = Guid.NewGuid();
 
     /// <summary>
     /// Stands in for the central server: the device's playlist, then the files it names.
@@ -21,13 +21,18 @@ public class BackendSyncTests
             [new DOverlayItem(overlay, DateTime.UtcNow, "logo.png", $"http://server/files/{overlay}.png", $"http://server/files/{overlay}.thumb.png", new DOverlayProperties(3, 40, 30), OverlayType.Image)],
             DPlaylistState.OK);
 
+        /// <summary>
+        /// What every file request answers.
+        /// </summary>
+        public byte[] Content = [1, 2, 3];
+
         private static DVideoItem video(Guid uid) =>
             new(uid, DateTime.UtcNow, $"{uid}.name.mp4", $"http://server/files/{uid}.mp4", $"http://server/files/{uid}.jpg", new DVideoItemProperties(3, 10, 640, 360, "h264", "yuv420p", 25, 1000), null);
 
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
             Task.FromResult(request.RequestUri!.AbsolutePath == "/api/device/playlist"
                 ? new HttpResponseMessage(HttpStatusCode.OK) { Content = JsonContent.Create(Playlist) }
-                : new HttpResponseMessage(HttpStatusCode.OK) { Content = new ByteArrayContent([1, 2, 3]) });
+                : new HttpResponseMessage(HttpStatusCode.OK) { Content = new ByteArrayContent(Content) });
     }
 
     private static async Task<(TestApp, Server, string)> start()
@@ -47,6 +52,11 @@ public class BackendSyncTests
     {
         var (app, server, local) = await start();
         await using var _ = app;
+        // An animated overlay, served at its bare UID as the device looks it up, attached to the first video.
+        server.Content = File.ReadAllBytes(app.Ffmpeg("anim.gif", "-f lavfi -i testsrc=s=40x30:d=0.5:r=10"));
+        server.Playlist = server.Playlist with {
+            Videos = [server.Playlist.Videos[0] with { OverlayUID = animation }, server.Playlist.Videos[1]],
+            Overlays = [.. server.Playlist.Overlays, new DOverlayItem(animation, DateTime.UtcNow, "anim.gif", $"http://server/files/{animation}", $"http://server/files/{animation}.thumb.png", new DOverlayProperties(3, 40, 30), OverlayType.Video)] };
 
         Assert.True((await app.Get<BackendSyncClient>().Process(CancellationToken.None)).IsSuccess);
 
@@ -56,8 +66,10 @@ public class BackendSyncTests
         Assert.Equal(new SItemRemote(second, library), playlist.Items[2].Remote);
         Assert.Equal($"{second}.jpg", playlist.Items[2].Thumbnail);
         var overlays = app.Get<IOverlaysRepository>().Load();
-        Assert.Equal((library, $"{overlay}.png", new SItemRemote(overlay, library)), (overlays.LibraryUID, overlays.Items.Single().ID, overlays.Items.Single().Remote));
+        Assert.Equal((library, $"{overlay}.png", new SItemRemote(overlay, library)), (overlays.LibraryUID, overlays.Items[0].ID, overlays.Items[0].Remote));
         Assert.True(File.Exists(Path.Combine(app.Overlays, $"{overlay}.thumb.png")));
+        Assert.Equal(overlays.Items[1].ID, playlist.Items[1].AttachedOverlayID);
+        Assert.True(File.Exists(Path.Combine(app.Overlays, $"{overlays.Items[1].ID}.pngz")));
 
         server.Playlist = server.Playlist with { Videos = server.Playlist.Videos[..1] };
         Assert.True((await app.Get<BackendSyncClient>().Process(CancellationToken.None)).IsSuccess);

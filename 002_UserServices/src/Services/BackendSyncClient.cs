@@ -21,6 +21,7 @@ public sealed class BackendSyncClient(
     IOverlaysRepository overlaysRepository,
     ConfigGeneral config, 
     HttpClient c, 
+    GIF2PNGConverter gif2pngConverter,
     ILogger<BackendSyncClient> logger )
 {
     public async Task<Result> Process(CancellationToken cancellationToken) 
@@ -150,6 +151,7 @@ public sealed class BackendSyncClient(
             if (thumbResult.TryGetValue(out string? thumbLocalFile) == false) continue;
             Result<string> overlayResult = await download("overlay", localLocation, remoteFile.ExternalUrl, cancellationToken);
             if (overlayResult.TryGetValue(out string? overlayLocalFile) == false) continue;
+            if (remoteFile.Type == OverlayType.Video) gif2pngConverter.Convert(overlayLocalFile!, Path.ChangeExtension(overlayLocalFile!, Consts.PNGZ_EXT));
             string localID = Path.GetFileName(overlayLocalFile!);
             playlist = overlaysRepository.Load();
             playlist = playlist with {
