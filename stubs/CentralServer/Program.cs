@@ -29,6 +29,7 @@ FileInfo[] files(string folder) => Directory.Exists(Path.Combine(library, folder
 app.MapGet("/api/device/playlist", (HttpRequest request) =>
 {
     var url = $"{request.Scheme}://{request.Host}/files/";
+    var overlays = files("overlays");
     return new DPlaylist(
         uid(library),
         files("videos").Select(f =>
@@ -36,9 +37,9 @@ app.MapGet("/api/device/playlist", (HttpRequest request) =>
             var (width, height, duration) = probe(f.FullName);
             return new DVideoItem(uid(f.FullName), f.CreationTimeUtc, f.Name, $"{url}{uid(f.FullName)}{f.Extension}", $"{url}{uid(f.FullName)}.jpg",
                 new DVideoItemProperties(f.Length, (int)duration, width, height, "", "", 0, 0),
-                files("overlays").Where(o => Path.GetFileNameWithoutExtension(o.Name) == Path.GetFileNameWithoutExtension(f.Name)).Select(o => (Guid?)uid(o.FullName)).FirstOrDefault());
+                overlays.Where(o => Path.GetFileNameWithoutExtension(o.Name) == Path.GetFileNameWithoutExtension(f.Name)).Select(o => (Guid?)uid(o.FullName)).FirstOrDefault());
         }).ToArray(),
-        files("overlays").Select(f =>
+        overlays.Select(f =>
         {
             var (width, height, _) = probe(f.FullName);
             return new DOverlayItem(uid(f.FullName), f.CreationTimeUtc, f.Name, $"{url}{uid(f.FullName)}", $"{url}{uid(f.FullName)}.thumb.png",
