@@ -21,7 +21,7 @@ namespace User.Interfaces.Models
     )
     {
         /// <summary>
-        /// Ties count as portrait, so a square or 0x0 item gives Portrait.
+        /// Ties count as portrait, so a square or 0x0 item gives Vertical.
         /// </summary>
         public PlayOrientation GetOrientation() => Width > Height ? PlayOrientation.Horizontal : PlayOrientation.Vertical;
 
