@@ -25,8 +25,8 @@ namespace User.Services
     sealed class PlaylistService : IPlaylistService
     {
         /// <summary>
-        /// Static, so all instances share one lock; it serializes the load-check-append-save steps
-        /// in the Add methods so two adds cannot overwrite each other's save.
+        /// Static, so all instances share one lock; it serializes the load-modify-save steps in the
+        /// Add methods and Delete so two changes cannot overwrite each other's save.
         /// </summary>
         private static readonly Lock lck = new();
 
@@ -154,7 +154,7 @@ namespace User.Services
             {
                 var reqSnippet = youTubeService.Videos.List("snippet");
                 reqSnippet.Id = match.Groups[1].Value;
-                if (((await reqSnippet.ExecuteAsync()).Items?.FirstOrDefault()?.Snippet is VideoSnippet snippet)) thumbUrl = snippet.Thumbnails.Maxres.Url ?? "";
+                if (((await reqSnippet.ExecuteAsync()).Items?.FirstOrDefault()?.Snippet is VideoSnippet snippet)) thumbUrl = snippet.Thumbnails?.Maxres?.Url ?? "";
 
                 var reqContentDetails = youTubeService.Videos.List("contentDetails");
                 reqContentDetails.Id = match.Groups[1].Value;
@@ -206,12 +206,11 @@ namespace User.Services
                 null
                 );
 
-            // The duplicate check compares IDs with the stream URL, while the item's ID is the
-            // camera name.
+            // The item's ID is the camera name, so the duplicate check compares IDs with it.
             using (lck.EnterScope())
             {
                 var playlist = playlistRepository.Load();
-                if (playlist.Items.Any((i) => i.ID == cameraUrl)) return Result.Failure("Already exists");
+                if (playlist.Items.Any((i) => i.ID == cameraName)) return Result.Failure("Already exists");
                 playlist = playlist with { Items = playlist.Items.Append(newItem).ToArray() };
                 playlistRepository.Save(playlist);
             }
@@ -220,21 +219,28 @@ namespace User.Services
         }
 
         /// <summary>
-        /// Removes the item from the playlist, switches playback to the next item or clears it,
-        /// then deletes the file and its thumbnail.
+        /// Removes the item from the playlist; when it is the one on screen, switches playback to
+        /// the next item or clears it. Then deletes the file and its thumbnail.
         /// </summary>
         public async Task<Result> Delete(string id)
         {
-            var playlist = playlistRepository.Load();
-            playlist = playlist with { Items = playlist.Items.Where(i => i.ID != id).ToArray() };
-            playlistRepository.Save(playlist);
+            using (lck.EnterScope())
+            {
+                var playlist = playlistRepository.Load();
+                playlist = playlist with { Items = playlist.Items.Where(i => i.ID != id).ToArray() };
+                playlistRepository.Save(playlist);
+            }
 
             // The item is already gone, so GetNext cannot find it and returns the first playable
             // item, or null when looping is disabled.
             var newPlaylistItem = GetNext(id);
 
             var cs = serviceProvider.GetRequiredService<IControlService>();
-            if (newPlaylistItem != null)
+            if (serviceProvider.GetRequiredService<IScreenStateRepository>().ID != id)
+            {
+                // Another item is on screen and plays on.
+            }
+            else if (newPlaylistItem != null)
             {
                 logger.LogInformation("Removed current playing item, next will be {0}", newPlaylistItem);
                 await cs.Play(newPlaylistItem.ID, null);

@@ -22,9 +22,10 @@ public class BackendSyncTests
             DPlaylistState.OK);
 
         /// <summary>
-        /// What every file request answers.
+        /// What every file request answers, but for a path the server doesn't have.
         /// </summary>
         public byte[] Content = [1, 2, 3];
+        public string? Missing;
 
         private static DVideoItem video(Guid uid) =>
             new(uid, DateTime.UtcNow, $"{uid}.name.mp4", $"http://server/files/{uid}.mp4", $"http://server/files/{uid}.jpg", new DVideoItemProperties(3, 10, 640, 360, "h264", "yuv420p", 25, 1000), null);
@@ -32,6 +33,8 @@ public class BackendSyncTests
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
             Task.FromResult(request.RequestUri!.AbsolutePath == "/api/device/playlist"
                 ? new HttpResponseMessage(HttpStatusCode.OK) { Content = JsonContent.Create(Playlist) }
+                : request.RequestUri.AbsolutePath == Missing
+                ? new HttpResponseMessage(HttpStatusCode.NotFound)
                 : new HttpResponseMessage(HttpStatusCode.OK) { Content = new ByteArrayContent(Content) });
     }
 
@@ -84,7 +87,16 @@ public class BackendSyncTests
     {
         var (app, server, local) = await start();
         await using var _ = app;
-        await app.Get<BackendSyncClient>().Process(CancellationToken.None);
+        // Before the device has an overlays folder.
+        Directory.Delete(app.Overlays);
+        server.Playlist = server.Playlist with { State = DPlaylistState.NoLibrary };
+        Assert.True((await app.Get<BackendSyncClient>().Process(CancellationToken.None)).IsSuccess);
+
+        // A thumbnail the server fails to give skips only that thumbnail.
+        server.Missing = $"/files/{second}.jpg";
+        server.Playlist = server.Playlist with { State = DPlaylistState.OK };
+        Assert.True((await app.Get<BackendSyncClient>().Process(CancellationToken.None)).IsSuccess);
+        Assert.Equal([null, $"{first}.jpg", null], app.Get<IPlaylistRepository>().Load().Items.Select(p => p.Remote is null ? null : p.Thumbnail));
 
         server.Playlist = server.Playlist with { State = DPlaylistState.Detached };
         Assert.True((await app.Get<BackendSyncClient>().Process(CancellationToken.None)).IsSuccess);

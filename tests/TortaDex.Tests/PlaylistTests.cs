@@ -60,5 +60,9 @@ public class PlaylistTests
 
         var item = app.Get<IPlaylistRepository>().Load().Items.Single();
         Assert.Equal(("Entrance", true, "rtsp://camera/live", 2d, 1280, 720, 512d), (item.ID, item.IsCamera, item.CameraSettings, item.Duration, item.Width, item.Height, item.Bitrate));
+
+        // The name is the item's ID, so a second camera under it is refused.
+        Assert.True(app.Get<IPlaylistService>().AddCamera("rtsp://camera/back", "Entrance", 2, null!).IsFailure);
+        Assert.Single(app.Get<IPlaylistRepository>().Load().Items);
     }
 }

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
+using Microsoft.Extensions.DependencyInjection;
 using TortaDex.Helpers;
 using User.Interfaces;
 using User.Interfaces.Models;
@@ -113,6 +114,31 @@ public class WebApiTests
 
         Assert.Equal(HttpStatusCode.BadRequest, (await app.Client.PostAsJsonAsync("api/files/addlink", new { Link = "https://example.com/v.mp4" })).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await app.Client.PostAsJsonAsync("api/files/upload/url/cancel", new JDownloadItem("https://youtu.be/none", null))).StatusCode);
+    }
+
+    /// <summary>
+    /// A hub that fails every message.
+    /// </summary>
+    private sealed class FailingHub : IHubRepository
+    {
+        public Task CopyProgress(JExternalStorageItemCopyWrapper m) => throw new HttpRequestException();
+        public Task CopyError(JExternalStorageItemCopyWrapper m, string error) => throw new HttpRequestException();
+        public Task CopyCompleted(JExternalStorageItemCopyWrapper m) => throw new HttpRequestException();
+        public Task DownloadProgress(JDownloadItem m) => throw new HttpRequestException();
+        public Task DownloadError(JDownloadItem m, string error) => throw new HttpRequestException();
+        public Task DownloadCompleted(JDownloadItem m) => throw new HttpRequestException();
+    }
+
+    [Fact]
+    public async Task A_failed_download_leaves_the_queue_running()
+    {
+        await using var app = TestApp.Start(s => s.AddSingleton<IHubRepository, FailingHub>());
+
+        foreach (var url in new[] { "https://youtu.be/first", "https://youtu.be/second" })
+        {
+            (await app.Client.PostAsJsonAsync("api/files/upload/url", new JDownloadItem(url, null))).EnsureSuccessStatusCode();
+            await TestApp.Until(() => app.Playlist().Result.Downloads.Length == 0);
+        }
     }
 
     [Fact]

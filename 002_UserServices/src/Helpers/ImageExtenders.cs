@@ -79,7 +79,7 @@ internal static class ImageExtenders
 		// исходное изображение в портретном формате, оставляем только высоту
 		else
 		{
-			if (img.Width <= thumbSize.Height && img.Height <= thumbSize.Width) return false;
+			if (img.Width <= thumbSize.Width && img.Height <= thumbSize.Width) return false;
 
 			var aspectRatio = Convert.ToDouble(img.Height) / Convert.ToDouble(img.Width);
 			newSize = new ((Int32)(thumbSize.Width / aspectRatio), thumbSize.Width);

@@ -56,6 +56,7 @@ namespace User.Services.Helpers
                         {
                             logger.LogError("[{0}] Can't find info.json file", url);
                             proc.Kill();
+                            deleteTempFiles(url, targetFileNameOnly);
                             return Result.Failure<YTFileInfo>("Can't find info.json file");
                         }
 
@@ -64,6 +65,7 @@ namespace User.Services.Helpers
                         if (jsonInfo == null)
                         {
                             proc.Kill();
+                            deleteTempFiles(url, targetFileNameOnly);
                             logger.LogError("[{0}] Failed to parse info.json file", url);
                             return Result.Failure<YTFileInfo>("Failed to parse info.json file");
                         }
@@ -72,6 +74,7 @@ namespace User.Services.Helpers
                         if (jsonInfo.is_live)
                         {
                             proc.Kill();
+                            deleteTempFiles(url, targetFileNameOnly);
                             logger.LogError("[{0}] Live streams are not supported", url);
                             return Result.Failure<YTFileInfo>("Live streams are not supported");
                         }

@@ -82,6 +82,12 @@ namespace User.Services.Helpers
                 await hubRepository.DownloadCompleted(new JDownloadItem(item.url, item.progress = 100));
                 return item;
             }
+            catch (Exception ex)
+            {
+                // A failure here must not end the merged stream, or later queued downloads never run.
+                logger.LogError("[{0}] Download failed: {1}", item.url, ex.Message);
+                return item;
+            }
             finally
             {
                 // Removing the item in finally lets the same URL be queued again after a success,
@@ -112,14 +118,17 @@ namespace User.Services.Helpers
         {
             DownloadItem? item;
             lock (lck)
+            {
                 item = items.FirstOrDefault(p => string.Compare(p.url, url, StringComparison.OrdinalIgnoreCase) == 0);
 
-            if (item == null)
-                return false;
+                if (item == null)
+                    return false;
 
-            // Cancellation reaches the yt-dlp read loop through the token; the item stays in the
-            // set until download's finally block runs.
-            item.cts.Cancel();
+                // Cancellation reaches the yt-dlp read loop through the token; the item stays in the
+                // set until download's finally block runs, so under the lock its token source is not
+                // yet disposed.
+                item.cts.Cancel();
+            }
             return true;
         }
 

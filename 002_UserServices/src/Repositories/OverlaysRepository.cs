@@ -32,20 +32,20 @@ internal sealed class OverlaysRepository : IOverlaysRepository
 
 	/// <summary>
 	/// Deletes files in the overlays folder that no saved overlay item lists, along with their
-	/// thumbnails.
+	/// thumbnails and animation frames.
 	/// </summary>
 	public void Check()
 	{
-		if (!Directory.Exists(this.config.VideoLocation))
-			Directory.CreateDirectory(this.config.VideoLocation);
+		if (!Directory.Exists(Path.Combine(this.config.VideoLocation, "overlays")))
+			Directory.CreateDirectory(Path.Combine(this.config.VideoLocation, "overlays"));
 
 		var model = Load();
 
 		// IDs are lowercased so the match against file names ignores case.
 		var data = new HashSet<string>(model.Items.Select(p => p.ID.ToLowerInvariant()).ToArray());
 
-		// Thumbnails, .jpg files and .pngz animations are derived files and are not judged here,
-		// so they are never removed by this loop.
+		// Thumbnails, .jpg files and .pngz animations are derived files and are not judged here;
+		// they go only with the file they belong to.
 		foreach (var path in Directory.EnumerateFiles(Path.Combine(this.config.VideoLocation, "overlays"), "*.*", SearchOption.TopDirectoryOnly).Where(p => !p.EndsWith(".thumb.png", StringComparison.OrdinalIgnoreCase) && !p.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) && !p.EndsWith(".pngz", StringComparison.OrdinalIgnoreCase)).ToArray())
 		{
 			var fileNameOnly = Path.GetFileName(path).ToLowerInvariant();
@@ -76,6 +76,9 @@ internal sealed class OverlaysRepository : IOverlaysRepository
 			{
 				this.logger.LogError("[{0}] Error deleting file [thumb]: {1}", pathThumb, ex.Flatten().Message);
 			}
+
+			Path.ChangeExtension(path, ".pngz").Delete(this.logger);
+			Path.ChangeExtension(path, ".jpg").Delete(this.logger);
 		}
 	}
 
@@ -213,6 +216,8 @@ internal sealed class OverlaysRepository : IOverlaysRepository
 			}
 		}
 
+		Path.ChangeExtension(filePath, ".pngz").Delete(this.logger);
+		Path.ChangeExtension(filePath, ".jpg").Delete(this.logger);
 		var filePathThumb = Path.ChangeExtension(filePath, ".thumb.png");
 
 		if (File.Exists(filePathThumb))

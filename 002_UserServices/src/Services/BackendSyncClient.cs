@@ -206,8 +206,8 @@ public sealed class BackendSyncClient(
         // partial file never sits under the final name. For example, "clip.mp4" is written first
         // as "clip.tmp".
         string tempFileName = Path.ChangeExtension(localFileName, ".tmp");
-        using Stream stm = await c.GetStreamAsync(url, cancellationToken);
         try {
+            using Stream stm = await c.GetStreamAsync(url, cancellationToken);
             logger.LogInformation("[{0}] {1} downloading [{2}]: {3}", fileNameOnly, prefix, url, localFileName);
             // The stream is closed before the move so the file is no longer held open when it is
             // renamed.

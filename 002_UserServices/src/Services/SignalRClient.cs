@@ -19,6 +19,7 @@ public class SignalRClient : IHostedService
 	private readonly ILogger<SignalRClient> logger;
 	private readonly IServiceProvider serviceProvider;
 	private HubConnection connection;
+	private bool stopping;
 
 	public SignalRClient(ConfigGeneral config, SystemInfo systemInfo, MassTransit.IBus bus, IServiceProvider serviceProvider, ILogger<SignalRClient> logger)
 	{
@@ -44,9 +45,10 @@ public class SignalRClient : IHostedService
 		});
 
 		// Closed fires once automatic reconnect gives up, so a manual start is needed here; the
-		// delay is 0, 1 or 2 whole seconds.
+		// delay is 0, 1 or 2 whole seconds. A stop by the host closes it too, and is not undone.
 		connection.Closed += async (e) =>
 		{
+			if (stopping) return;
 			logger.LogWarning("Connection closed [{0}], trying to reconnect...", e?.Message ?? "?");
 
 			await Task.Delay(Random.Shared.Next(0, 3) * 1000);
@@ -65,7 +67,7 @@ public class SignalRClient : IHostedService
 		// retries every 3 seconds until one start succeeds.
 		new Thread(async () =>
 		{
-			while (true)
+			while (!stopping)
 			{
 				try
 				{
@@ -82,6 +84,7 @@ public class SignalRClient : IHostedService
 	}
 	public async Task StopAsync(CancellationToken cancellationToken)
 	{
+		stopping = true;
 		if(connection != null)
 		    await connection.StopAsync(cancellationToken);
 	}
