@@ -100,8 +100,8 @@ namespace TortaDex.Controllers
 			logger.LogInformation("[{0}] {1}", id, HttpContext.Request.Headers.Range);
 			
 			// Ids such as "../x" or rooted paths resolve outside the base folder and are answered
-			// as not found.
-			if (!IsInsideFolder(basePath, path)) {
+			// as not found, as are ids with no file.
+			if (!IsInsideFolder(basePath, path) || !System.IO.File.Exists(path)) {
 				return NotFound();
 			}
 			

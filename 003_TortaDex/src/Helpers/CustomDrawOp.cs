@@ -29,12 +29,13 @@ internal sealed class CustomDrawOp(Rect bounds, byte[] frame, Size imageSize) : 
         using var bitmap = SKBitmap.Decode(frame);
         // Empty or landscape sizes skip the scaling below, so Height there is never zero.
         if (imageSize.Width == 0 || imageSize.Height == 0 || imageSize.Width > imageSize.Height)
-            canvas.DrawBitmap(bitmap, new SKRect((float)Bounds.X, (float)Bounds.Y, (float)((float)Bounds.Right / 2), (float)((float)Bounds.Bottom / 2)));
+            canvas.DrawBitmap(bitmap, new SKRect((float)Bounds.X, (float)Bounds.Y, (float)Bounds.Right, (float)Bounds.Bottom));
         else
         {
-            // Example: a 720x1280 frame in 1920x1080 bounds gives ratio 0.84375, width 607.5, left
-            // edge 656.25: horizontally centred.
-            var ratio = imageSize.Height > bounds.Height ? bounds.Height / imageSize.Height : 1;
+            // The frame is scaled to the bounds' height, as the video is. Example: a 720x1280 frame
+            // in 1920x1080 bounds gives ratio 0.84375, width 607.5, left edge 656.25: horizontally
+            // centred.
+            var ratio = bounds.Height / imageSize.Height;
             var width = (imageSize.Width) * ratio;
             var rem = bounds.Width - width;
             var pi = (float)(rem / 2);

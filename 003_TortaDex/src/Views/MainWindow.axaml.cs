@@ -429,7 +429,8 @@ public partial class MainWindow : Window, IMainWindowHost
         // Shown when the playlist yields nothing. The overlay is cleared so no item details
         // remain.
         var emptyImageFile = Path.Combine(Consts.Location, "empty.mp4");
-        mediaPlayer!.Play(new Media(libVLC, $"file:///{emptyImageFile}", FromType.FromLocation));
+        using var media = new Media(libVLC, $"file:///{emptyImageFile}", FromType.FromLocation);
+        mediaPlayer!.Play(media);
 
         videoView.Width = Width;
         videoView.Height = Height;
@@ -469,7 +470,7 @@ public partial class MainWindow : Window, IMainWindowHost
     {
         // Camera items are recognised by their ID prefix but opened from CameraSettings, forcing
         // RTSP over TCP. Files are resolved relative to config.VideoLocation.
-        var media = item.ID.StartsWith("rtsp://")
+        using var media = item.ID.StartsWith("rtsp://")
             ? new Media(
                 libVLC,
                 item.CameraSettings!,
@@ -495,7 +496,7 @@ public partial class MainWindow : Window, IMainWindowHost
         mediaPlayer!.Stop();
         viewModel.CurrentView = CurrentView.WebView;
         // The local page receives the item ID as its src parameter.
-        webView.Navigate(new Uri($"http://localhost/youtube.html?src={item.ID}"));
+        webView.Navigate(new Uri($"http://localhost/youtube.html?src={Uri.EscapeDataString(item.ID)}"));
     }
 
     /// <summary>
@@ -563,7 +564,7 @@ public partial class MainWindow : Window, IMainWindowHost
         {
             viewModel.Current = item.ID;
 
-            mediaPlayer.Pause();
+            mediaPlayer.SetPause(true);
         });
     }
 
@@ -571,12 +572,13 @@ public partial class MainWindow : Window, IMainWindowHost
     {
         await Dispatcher.UIThread.InvokeAsync(() =>
         {
-            if (mediaPlayer.Length > 0 && position.HasValue)
+            if (viewModel.Current == id.ID && mediaPlayer.Length > 0 && position.HasValue)
             {
                 // position is in seconds and Length in milliseconds. Seeking 30 s into 120000 ms
-                // sets 0.25. Without a known length or a position, the item is started from the
-                // beginning instead.
+                // sets 0.25, and a paused item plays on from there. Another item, or one without a
+                // known length or a position, is started from the beginning instead.
                 mediaPlayer.Position = (float)(position.Value * 1_000) / mediaPlayer.Length;
+                mediaPlayer.SetPause(false);
             }
             else
             {

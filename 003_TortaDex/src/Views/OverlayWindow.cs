@@ -62,18 +62,26 @@ public partial class OverlayWindow : Window
         {
             // A new Ping is created and disposed on every one-second tick.
             using var ping = new Ping();
-            var r = await ping.SendPingAsync(IPAddress.Parse(config.PingAddress));
-            
-            // The status text is set on the UI thread, e.g. "Internet: Online, RTT: 12 ms".
-            await Dispatcher.UIThread.InvokeAsync(() => viewModel.InternetStatus = "Internet: "+ (r.Status == IPStatus.Success ? $"Online, RTT: {r.RoundtripTime} ms" : $"Offline ({r.Status})"));
+            try
+            {
+                var r = await ping.SendPingAsync(IPAddress.Parse(config.PingAddress));
+
+                // The status text is set on the UI thread, e.g. "Internet: Online, RTT: 12 ms".
+                await Dispatcher.UIThread.InvokeAsync(() => viewModel.InternetStatus = "Internet: "+ (r.Status == IPStatus.Success ? $"Online, RTT: {r.RoundtripTime} ms" : $"Offline ({r.Status})"));
+            }
+            catch (Exception ex)
+            {
+                // A ping that cannot be sent, e.g. with no network, means offline too.
+                viewModel.InternetStatus = $"Internet: Offline ({ex.GetBaseException().Message})";
+            }
         };
         dispatcherTimer.Start(); 
     }
 
     /// <summary>
     /// Runs only while a frame store exists. When the last frame is reached, the mode decides what
-    /// happens: Forward, None and Full clear the overlay, and ForwardBackward pauses 2 s and hands
-    /// over to the backward timer.
+    /// happens: Forward, None and Full clear the overlay, and ForwardBackward stops this timer,
+    /// pauses 2 s and hands over to the backward timer.
     /// </summary>
     private async void gifTimerForw_Tick(object? sender, EventArgs e)
     {
@@ -93,6 +101,7 @@ public partial class OverlayWindow : Window
                 }
                 case OverlayAnimate.ForwardBackward:
                 {
+                    gifTimerForw.Stop();
                     await Task.Delay(2000);
                     animation = OverlayAnimate.BackwardForward;
                     gifTimerBack.Start();
@@ -110,9 +119,9 @@ public partial class OverlayWindow : Window
 
     /// <summary>
     /// Runs only after the forward timer has reached the last frame. In BackwardForward mode,
-    /// reaching the first frame waits 2 s, switches to Forward and restarts the forward timer. A
-    /// ForwardBackward overlay therefore plays forward, backward, forward, and is cleared at the
-    /// final end.
+    /// reaching the first frame stops this timer, waits 2 s, switches to Forward and restarts the
+    /// forward timer. A ForwardBackward overlay therefore plays forward, backward, forward, and is
+    /// cleared at the final end.
     /// </summary>
     private async void gifTimerBack_Tick(object? sender, EventArgs e)
     {
@@ -134,6 +143,7 @@ public partial class OverlayWindow : Window
                 }
                 case OverlayAnimate.BackwardForward:
                 {
+                    gifTimerBack.Stop();
                     await Task.Delay(2000);
                     animation = OverlayAnimate.Forward;
                     gifTimerForw.Start();
@@ -217,6 +227,7 @@ public partial class OverlayWindow : Window
                     // gives an infinite value that TimeSpan rejects by throwing, which the catch
                     // below turns into a cleared overlay.
                     gifTimerForw.Interval = TimeSpan.FromSeconds(1d / viewModel.FrameStore.FrameRate);
+                    gifTimerBack.Interval = gifTimerForw.Interval;
                     
                     // Load the first frame before starting. If there is none, the timer never
                     // starts.
