@@ -236,16 +236,14 @@ namespace User.Services
             var newPlaylistItem = GetNext(id);
 
             var cs = serviceProvider.GetRequiredService<IControlService>();
-            if (serviceProvider.GetRequiredService<IScreenStateRepository>().ID != id)
-            {
-                // Another item is on screen and plays on.
-            }
-            else if (newPlaylistItem != null)
+            // Only the item on screen moves playback on; any other item leaves it playing.
+            var onScreen = serviceProvider.GetRequiredService<IScreenStateRepository>().ID == id;
+            if (onScreen && newPlaylistItem != null)
             {
                 logger.LogInformation("Removed current playing item, next will be {0}", newPlaylistItem);
                 await cs.Play(newPlaylistItem.ID, null);
             }
-            else
+            else if (onScreen)
             {
                 await cs.Clear();
             }

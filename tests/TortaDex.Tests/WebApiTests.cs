@@ -4,6 +4,7 @@ using Microsoft.Extensions.DependencyInjection;
 using TortaDex.Helpers;
 using User.Interfaces;
 using User.Interfaces.Models;
+using User.Services.Helpers;
 
 namespace TortaDex.Tests;
 
@@ -137,7 +138,7 @@ public class WebApiTests
         foreach (var url in new[] { "https://youtu.be/first", "https://youtu.be/second" })
         {
             (await app.Client.PostAsJsonAsync("api/files/upload/url", new JDownloadItem(url, null))).EnsureSuccessStatusCode();
-            await TestApp.Until(() => app.Playlist().Result.Downloads.Length == 0);
+            await TestApp.Until(() => app.Get<YTQueueDownloader>().GetInProgress().Length == 0);
         }
     }
 
