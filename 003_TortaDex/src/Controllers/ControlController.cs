@@ -10,12 +10,8 @@ namespace TortaDex.Controllers
 	{
 		private readonly User.Interfaces.IControlService service;
 		
-		public 
-		
-		
-		
-		ControlController(User.Interfaces.IControlService s) {
-			this.service = s;
+		public ControlController(User.Interfaces.IControlService service) {
+			this.service = service;
 		}
 		
 		[Microsoft.AspNetCore.Mvc.HttpPost]

@@ -9,11 +9,7 @@ namespace TortaDex.Controllers
 	{
 		private readonly User.Interfaces.IExternalStorageRepository externalStorage;
 		
-		public 
-		
-		
-		
-		ExternalStorageController(User.Interfaces.IExternalStorageRepository externalStorage) {
+		public ExternalStorageController(User.Interfaces.IExternalStorageRepository externalStorage) {
 			this.externalStorage = externalStorage;
 		}
 		

@@ -9,15 +9,10 @@ namespace TortaDex.Controllers
 		private readonly Microsoft.Extensions.Logging.ILogger<FilesController> logger;
 		private readonly User.Interfaces.IPlaylistService playlistService;
 		
-		public 
-		
-		
-		
-		
-		FilesController(Common.ConfigGeneral config, Microsoft.Extensions.Logging.ILogger<FilesController> logger, User.Interfaces.IPlaylistService s) {
+		public FilesController(Common.ConfigGeneral config, Microsoft.Extensions.Logging.ILogger<FilesController> logger, User.Interfaces.IPlaylistService playlistService) {
 			this.config = config;
 			this.logger = logger;
-			this.playlistService = s;
+			this.playlistService = playlistService;
 		}
 		
 		[Microsoft.AspNetCore.Mvc.HttpPost]

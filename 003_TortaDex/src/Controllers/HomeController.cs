@@ -4,8 +4,7 @@ namespace TortaDex.Controllers
 	{
 		private readonly Microsoft.AspNetCore.Hosting.IWebHostEnvironment env;
 		
-		public 
-		HomeController(Microsoft.AspNetCore.Hosting.IWebHostEnvironment env) {
+		public HomeController(Microsoft.AspNetCore.Hosting.IWebHostEnvironment env) {
 			this.env = env;
 		}
 		

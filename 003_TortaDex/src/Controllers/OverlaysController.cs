@@ -9,12 +9,7 @@ namespace TortaDex.Controllers
 		private readonly Microsoft.Extensions.Logging.ILogger<OverlaysController> logger;
 		private readonly User.Interfaces.IOverlaysRepository overlaysRepository;
 		
-		public 
-		
-		
-		
-		
-		OverlaysController(Common.ConfigGeneral config, Microsoft.Extensions.Logging.ILogger<OverlaysController> logger, User.Interfaces.IOverlaysRepository overlaysRepository) {
+		public OverlaysController(Common.ConfigGeneral config, Microsoft.Extensions.Logging.ILogger<OverlaysController> logger, User.Interfaces.IOverlaysRepository overlaysRepository) {
 			this.config = config;
 			this.logger = logger;
 			this.overlaysRepository = overlaysRepository;

@@ -9,12 +9,7 @@ namespace TortaDex.Controllers
 		private readonly User.Interfaces.IPlaylistRepository repo;
 		private readonly Common.ConfigGeneral config;
 		
-		public 
-		
-		
-		
-		
-		PlaylistController(User.Interfaces.IPlaylistService playlistService, User.Interfaces.IPlaylistRepository repo, Common.ConfigGeneral config) {
+		public PlaylistController(User.Interfaces.IPlaylistService playlistService, User.Interfaces.IPlaylistRepository repo, Common.ConfigGeneral config) {
 			this.playlistService = playlistService;
 			this.repo = repo;
 			this.config = config;
