@@ -1,13 +1,15 @@
+using Microsoft.AspNetCore.Mvc;
+
 namespace TortaDex.Controllers
 {
-	[Microsoft.AspNetCore.Mvc.ApiController]
-	[Microsoft.AspNetCore.Mvc.Route("api/[controller]")]
-	public abstract class BaseApiController : Microsoft.AspNetCore.Mvc.ControllerBase
+	[ApiController]
+	[Route("api/[controller]")]
+	public abstract class BaseApiController : ControllerBase
 	{
 		/// <summary>
 		/// The failure branch of every Match: 400 with the message.
 		/// </summary>
-		protected Microsoft.AspNetCore.Mvc.IActionResult Error(string message) {
+		protected IActionResult Error(string message) {
 			return BadRequest(message);
 		}
 	}

@@ -1,4 +1,7 @@
 using CSharpFunctionalExtensions;
+using Microsoft.AspNetCore.Mvc;
+using TortaDex.Models;
+using User.Interfaces;
 
 namespace TortaDex.Controllers
 {
@@ -8,27 +11,27 @@ namespace TortaDex.Controllers
 	/// </summary>
 	public class ControlController : BaseApiController
 	{
-		private readonly User.Interfaces.IControlService service;
+		private readonly IControlService service;
 		
-		public ControlController(User.Interfaces.IControlService service) {
+		public ControlController(IControlService service) {
 			this.service = service;
 		}
 		
-		[Microsoft.AspNetCore.Mvc.HttpPost]
-		[Microsoft.AspNetCore.Mvc.Route("play")]
-		public async System.Threading.Tasks.Task<Microsoft.AspNetCore.Mvc.IActionResult> Play([Microsoft.AspNetCore.Mvc.FromBody] TortaDex.Models.JPlayModel m) {
+		[HttpPost]
+		[Route("play")]
+		public async Task<IActionResult> Play([FromBody] JPlayModel m) {
 			// Position is passed straight through, so any range check is the service's job.
-			return await service.Play(m.ID, m.Position).Match<Microsoft.AspNetCore.Mvc.IActionResult>(
+			return await service.Play(m.ID, m.Position).Match<IActionResult>(
 				() => {
 					return Ok(true);
 				},
 				Error);
 		}
 		
-		[Microsoft.AspNetCore.Mvc.HttpPost]
-		[Microsoft.AspNetCore.Mvc.Route("pause")]
-		public async System.Threading.Tasks.Task<Microsoft.AspNetCore.Mvc.IActionResult> Pause([Microsoft.AspNetCore.Mvc.FromBody] TortaDex.Models.JPauseModel m) {
-			return await service.Pause(m.ID).Match<Microsoft.AspNetCore.Mvc.IActionResult>(
+		[HttpPost]
+		[Route("pause")]
+		public async Task<IActionResult> Pause([FromBody] JPauseModel m) {
+			return await service.Pause(m.ID).Match<IActionResult>(
 				() => {
 					return Ok(true);
 				},

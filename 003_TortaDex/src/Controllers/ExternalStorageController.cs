@@ -1,4 +1,7 @@
 using CSharpFunctionalExtensions;
+using Microsoft.AspNetCore.Mvc;
+using User.Interfaces;
+using User.Interfaces.Models;
 
 namespace TortaDex.Controllers
 {
@@ -7,36 +10,36 @@ namespace TortaDex.Controllers
 	/// </summary>
 	public class ExternalStorageController : BaseApiController
 	{
-		private readonly User.Interfaces.IExternalStorageRepository externalStorage;
+		private readonly IExternalStorageRepository externalStorage;
 		
-		public ExternalStorageController(User.Interfaces.IExternalStorageRepository externalStorage) {
+		public ExternalStorageController(IExternalStorageRepository externalStorage) {
 			this.externalStorage = externalStorage;
 		}
 		
-		[Microsoft.AspNetCore.Mvc.HttpGet]
-		[Microsoft.AspNetCore.Mvc.Route("")]
-		public User.Interfaces.Models.JExternalStorages Get() {
+		[HttpGet]
+		[Route("")]
+		public JExternalStorages Get() {
 			return externalStorage.Get();
 		}
 		
-		[Microsoft.AspNetCore.Mvc.HttpPost]
-		[Microsoft.AspNetCore.Mvc.Route("copy")]
-		public Microsoft.AspNetCore.Mvc.IActionResult Copy([Microsoft.AspNetCore.Mvc.FromBody] User.Interfaces.Models.JExternalStorageItemCopyCommand m) {
+		[HttpPost]
+		[Route("copy")]
+		public IActionResult Copy([FromBody] JExternalStorageItemCopyCommand m) {
 			// Copy is synchronous from the controller's side; it answers as soon as the repository
 			// returns its result.
-			return externalStorage.Copy(m).Match<Microsoft.AspNetCore.Mvc.IActionResult>(
+			return externalStorage.Copy(m).Match<IActionResult>(
 				() => {
 					return Ok(true);
 				},
 				Error);
 		}
 		
-		[Microsoft.AspNetCore.Mvc.HttpPost]
-		[Microsoft.AspNetCore.Mvc.Route("cancel")]
-		public Microsoft.AspNetCore.Mvc.IActionResult Cancel([Microsoft.AspNetCore.Mvc.FromBody] User.Interfaces.Models.JExternalStorageItemCopyCommand m) {
+		[HttpPost]
+		[Route("cancel")]
+		public IActionResult Cancel([FromBody] JExternalStorageItemCopyCommand m) {
 			// Cancel takes the same command shape as Copy so the client can identify the item the
 			// same way.
-			return externalStorage.Cancel(m).Match<Microsoft.AspNetCore.Mvc.IActionResult>(
+			return externalStorage.Cancel(m).Match<IActionResult>(
 				() => {
 					return Ok(true);
 				},

@@ -1,34 +1,41 @@
 using CSharpFunctionalExtensions;
+using Common;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
+using TortaDex.Models;
+using User.Interfaces;
+using User.Interfaces.Models;
+using User.Services.Helpers;
 
 namespace TortaDex.Controllers
 {
 	public class FilesController : BaseApiController
 	{
-		private readonly Common.ConfigGeneral config;
-		private readonly Microsoft.Extensions.Logging.ILogger<FilesController> logger;
-		private readonly User.Interfaces.IPlaylistService playlistService;
+		private readonly ConfigGeneral config;
+		private readonly ILogger<FilesController> logger;
+		private readonly IPlaylistService playlistService;
 		
-		public FilesController(Common.ConfigGeneral config, Microsoft.Extensions.Logging.ILogger<FilesController> logger, User.Interfaces.IPlaylistService playlistService) {
+		public FilesController(ConfigGeneral config, ILogger<FilesController> logger, IPlaylistService playlistService) {
 			this.config = config;
 			this.logger = logger;
 			this.playlistService = playlistService;
 		}
 		
-		[Microsoft.AspNetCore.Mvc.HttpPost]
-		[Microsoft.AspNetCore.Mvc.Route("upload")]
-		public async System.Threading.Tasks.Task<Microsoft.AspNetCore.Mvc.IActionResult> Upload() {
-			System.Collections.Generic.List<User.Interfaces.JPlaylistAddItemModel> result = new System.Collections.Generic.List<User.Interfaces.JPlaylistAddItemModel>();
-			foreach (Microsoft.AspNetCore.Http.IFormFile file in Request.Form.Files) {
+		[HttpPost]
+		[Route("upload")]
+		public async Task<IActionResult> Upload() {
+			List<JPlaylistAddItemModel> result = new List<JPlaylistAddItemModel>();
+			foreach (IFormFile file in Request.Form.Files) {
 				// A fresh GUID name keeps two uploads with the same original name from colliding;
 				// only the extension of the client name is kept.
-				string newObjectId = $"{System.Guid.NewGuid()}{System.IO.Path.GetExtension(file.FileName)}";
-				string newFileName = System.IO.Path.Combine(config.VideoLocation, newObjectId);
+				string newObjectId = $"{Guid.NewGuid()}{Path.GetExtension(file.FileName)}";
+				string newFileName = Path.Combine(config.VideoLocation, newObjectId);
 				
-				using (System.IO.Stream incomingFileStream = file.OpenReadStream()) {
+				using (Stream incomingFileStream = file.OpenReadStream()) {
 					// CreateNew throws if the file exists, so a GUID clash fails instead of
 					// overwriting.
-					using (System.IO.FileStream fs = new System.IO.FileStream(newFileName, System.IO.FileMode.CreateNew, System.IO.FileAccess.Write, System.IO.FileShare.None)) {
+					using (FileStream fs = new FileStream(newFileName, FileMode.CreateNew, FileAccess.Write, FileShare.None)) {
 						await incomingFileStream.CopyToAsync(fs, HttpContext.RequestAborted);
 						fs.Close();
 					}
@@ -36,7 +43,7 @@ namespace TortaDex.Controllers
 				
 				// If adding to the playlist fails, the file already written stays on disk and
 				// earlier files in the same request stay added.
-				playlistService.Add(newObjectId, System.IO.Path.GetFileName(file.FileName)).TryGetError(out var error);
+				playlistService.Add(newObjectId, Path.GetFileName(file.FileName)).TryGetError(out var error);
 				
 				if (error != null) {
 					logger.LogError("Error adding file {0}: {1}", file.FileName, error);
@@ -45,15 +52,15 @@ namespace TortaDex.Controllers
 				
 				// Only the bare file name from the client is stored, dropping any directory part
 				// it sent.
-				result.Add(new User.Interfaces.JPlaylistAddItemModel(newObjectId, System.IO.Path.GetFileName(file.FileName)));
+				result.Add(new JPlaylistAddItemModel(newObjectId, Path.GetFileName(file.FileName)));
 			}
 			
 			return Ok(result);
 		}
 		
-		[Microsoft.AspNetCore.Mvc.HttpPost]
-		[Microsoft.AspNetCore.Mvc.Route("upload/url")]
-		public Microsoft.AspNetCore.Mvc.IActionResult UploadUrl([Microsoft.AspNetCore.Mvc.FromBody] User.Interfaces.Models.JDownloadItem m, [Microsoft.AspNetCore.Mvc.FromServices] User.Services.Helpers.YTQueueDownloader queueDownloader) {
+		[HttpPost]
+		[Route("upload/url")]
+		public IActionResult UploadUrl([FromBody] JDownloadItem m, [FromServices] YTQueueDownloader queueDownloader) {
 			// Enqueue returns false when the URL is already queued, which is reported as an error
 			// rather than a second download.
 			var result = queueDownloader.Enqueue(m.Url);
@@ -64,9 +71,9 @@ namespace TortaDex.Controllers
 			return Ok(true);
 		}
 		
-		[Microsoft.AspNetCore.Mvc.HttpPost]
-		[Microsoft.AspNetCore.Mvc.Route("upload/url/cancel")]
-		public Microsoft.AspNetCore.Mvc.IActionResult UploadUrlCancel([Microsoft.AspNetCore.Mvc.FromBody] User.Interfaces.Models.JDownloadItem m, [Microsoft.AspNetCore.Mvc.FromServices] User.Services.Helpers.YTQueueDownloader queueDownloader) {
+		[HttpPost]
+		[Route("upload/url/cancel")]
+		public IActionResult UploadUrlCancel([FromBody] JDownloadItem m, [FromServices] YTQueueDownloader queueDownloader) {
 			var result = queueDownloader.Cancel(m.Url);
 			if (!result) {
 				return Error("URL can't found in collection");
@@ -75,23 +82,23 @@ namespace TortaDex.Controllers
 			return Ok(true);
 		}
 		
-		[Microsoft.AspNetCore.Mvc.HttpPost]
-		[Microsoft.AspNetCore.Mvc.Route("addlink")]
-		public async System.Threading.Tasks.Task<Microsoft.AspNetCore.Mvc.IActionResult> AddLink([Microsoft.AspNetCore.Mvc.FromBody] TortaDex.Models.JAddLinkModel m, [Microsoft.AspNetCore.Mvc.FromServices] User.Interfaces.IPlaylistRepository playlistRepository) {
-			return await playlistService.Add(m.Link, m.Type).Match<Microsoft.AspNetCore.Mvc.IActionResult>(
+		[HttpPost]
+		[Route("addlink")]
+		public async Task<IActionResult> AddLink([FromBody] JAddLinkModel m, [FromServices] IPlaylistRepository playlistRepository) {
+			return await playlistService.Add(m.Link, m.Type).Match<IActionResult>(
 				() => {
 					return Ok(true);
 				},
 				Error);
 		}
 		
-		[Microsoft.AspNetCore.Mvc.HttpGet]
-		[Microsoft.AspNetCore.Mvc.Route("/files/{id}")]
-		public Microsoft.AspNetCore.Mvc.IActionResult Get(string id) {
+		[HttpGet]
+		[Route("/files/{id}")]
+		public IActionResult Get(string id) {
 			// An empty video location falls back to the working directory so the containment check
 			// still has a full base path.
-			var basePath = System.IO.Path.GetFullPath(string.IsNullOrEmpty(config.VideoLocation) ? "." : config.VideoLocation);
-			var path = System.IO.Path.GetFullPath(System.IO.Path.Combine(basePath, id));
+			var basePath = Path.GetFullPath(string.IsNullOrEmpty(config.VideoLocation) ? "." : config.VideoLocation);
+			var path = Path.GetFullPath(Path.Combine(basePath, id));
 			logger.LogInformation("[{0}] {1}", id, HttpContext.Request.Headers.Range);
 			
 			// Ids such as "../x" or rooted paths resolve outside the base folder and are answered
@@ -100,7 +107,7 @@ namespace TortaDex.Controllers
 				return NotFound();
 			}
 			
-			var stream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
+			var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
 			// The stream is handed to the result, which disposes it after sending; every file is
 			// labelled video/mp4 regardless of extension.
 			return File(stream, "video/mp4", id);
@@ -111,12 +118,12 @@ namespace TortaDex.Controllers
 		/// and anything on another root are rejected.
 		/// </summary>
 		private static bool IsInsideFolder(string basePath, string fullPath) {
-			var relative = System.IO.Path.GetRelativePath(basePath, fullPath);
+			var relative = Path.GetRelativePath(basePath, fullPath);
 			return relative != "."
 				&& relative != ".."
-				&& !relative.StartsWith(".." + System.IO.Path.DirectorySeparatorChar)
-				&& !relative.StartsWith(".." + System.IO.Path.AltDirectorySeparatorChar)
-				&& !System.IO.Path.IsPathRooted(relative);
+				&& !relative.StartsWith(".." + Path.DirectorySeparatorChar)
+				&& !relative.StartsWith(".." + Path.AltDirectorySeparatorChar)
+				&& !Path.IsPathRooted(relative);
 		}
 	}
 }

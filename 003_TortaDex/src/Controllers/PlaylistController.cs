@@ -1,29 +1,33 @@
 using System.Linq;
 using CSharpFunctionalExtensions;
+using Common;
+using Microsoft.AspNetCore.Mvc;
+using User.Interfaces;
+using User.Services.Helpers;
 
 namespace TortaDex.Controllers
 {
 	public class PlaylistController : BaseApiController
 	{
-		private readonly User.Interfaces.IPlaylistService playlistService;
-		private readonly User.Interfaces.IPlaylistRepository repo;
-		private readonly Common.ConfigGeneral config;
+		private readonly IPlaylistService playlistService;
+		private readonly IPlaylistRepository repo;
+		private readonly ConfigGeneral config;
 		
-		public PlaylistController(User.Interfaces.IPlaylistService playlistService, User.Interfaces.IPlaylistRepository repo, Common.ConfigGeneral config) {
+		public PlaylistController(IPlaylistService playlistService, IPlaylistRepository repo, ConfigGeneral config) {
 			this.playlistService = playlistService;
 			this.repo = repo;
 			this.config = config;
 		}
 		
-		[Microsoft.AspNetCore.Mvc.HttpGet]
-		[Microsoft.AspNetCore.Mvc.Route("")]
-		public User.Interfaces.JPlaylistModel Get([Microsoft.AspNetCore.Mvc.FromServices] User.Services.Helpers.YTQueueDownloader queueDownloader) {
-			var result = global::User.Interfaces.JPlaylistModel.From(repo.Load());
+		[HttpGet]
+		[Route("")]
+		public JPlaylistModel Get([FromServices] YTQueueDownloader queueDownloader) {
+			var result = JPlaylistModel.From(repo.Load());
 			
 			// Drive names are compared by exact string, so a location whose root is spelled
 			// differently yields no drive and storage reports 0 and 0.
-			var videoRoot = System.IO.Path.GetPathRoot(config.VideoLocation);
-			var drive = System.IO.DriveInfo.GetDrives().FirstOrDefault(p => p.Name == videoRoot);
+			var videoRoot = Path.GetPathRoot(config.VideoLocation);
+			var drive = DriveInfo.GetDrives().FirstOrDefault(p => p.Name == videoRoot);
 			
 			return result with
 			{
@@ -35,20 +39,20 @@ namespace TortaDex.Controllers
 					}
 					
 					// Discover thumbnail by filename
-					return p with { Thumbnail = p.Thumbnail ?? System.IO.Path.ChangeExtension(p.ID, ".jpg") };
+					return p with { Thumbnail = p.Thumbnail ?? Path.ChangeExtension(p.ID, ".jpg") };
 				}).ToArray(),
 				
 				Storage = (drive != null) ?
-					new User.Interfaces.JPlaylistStorage(drive.TotalSize, drive.AvailableFreeSpace) :
-					new User.Interfaces.JPlaylistStorage(0, 0),
+					new JPlaylistStorage(drive.TotalSize, drive.AvailableFreeSpace) :
+					new JPlaylistStorage(0, 0),
 				
 				Downloads = queueDownloader.GetInProgress()
 			};
 		}
 		
-		[Microsoft.AspNetCore.Mvc.HttpPost]
-		[Microsoft.AspNetCore.Mvc.Route("settings")]
-		public Microsoft.AspNetCore.Mvc.IActionResult ChangeSettings(User.Interfaces.JChangeSettingsModel m) {
+		[HttpPost]
+		[Route("settings")]
+		public IActionResult ChangeSettings(JChangeSettingsModel m) {
 			var playlist = repo.Load();
 			playlist = playlist with
 			{
@@ -61,42 +65,42 @@ namespace TortaDex.Controllers
 			return Ok(true);
 		}
 		
-		[Microsoft.AspNetCore.Mvc.HttpPost]
-		[Microsoft.AspNetCore.Mvc.Route("changeState")]
-		public Microsoft.AspNetCore.Mvc.IActionResult ChangeState(User.Interfaces.JChangeStateModel m) {
+		[HttpPost]
+		[Route("changeState")]
+		public IActionResult ChangeState(JChangeStateModel m) {
 			repo.ChangeState(m.ID);
 			return Ok();
 		}
 		
-		[Microsoft.AspNetCore.Mvc.HttpDelete]
-		[Microsoft.AspNetCore.Mvc.Route("")]
-		public async System.Threading.Tasks.Task<Microsoft.AspNetCore.Mvc.IActionResult> Delete(string id) {
-			return await playlistService.Delete(id).Match<Microsoft.AspNetCore.Mvc.IActionResult>(
+		[HttpDelete]
+		[Route("")]
+		public async Task<IActionResult> Delete(string id) {
+			return await playlistService.Delete(id).Match<IActionResult>(
 				() => {
 					return Ok(true);
 				},
 				Error);
 		}
 		
-		[Microsoft.AspNetCore.Mvc.HttpGet]
-		[Microsoft.AspNetCore.Mvc.Route("next/{id}")]
-		[Microsoft.AspNetCore.Mvc.Route("next")]
-		public User.Interfaces.JGetNextItemModel Next(string? id) {
+		[HttpGet]
+		[Route("next/{id}")]
+		[Route("next")]
+		public JGetNextItemModel Next(string? id) {
 			// With no id the route "next" still matches; a null result yields a model with a null
 			// ID.
-			return new User.Interfaces.JGetNextItemModel(playlistService.GetNext(id)?.ID);
+			return new JGetNextItemModel(playlistService.GetNext(id)?.ID);
 		}
 		
-		[Microsoft.AspNetCore.Mvc.HttpPost]
-		[Microsoft.AspNetCore.Mvc.Route("settings/video")]
-		public Microsoft.AspNetCore.Mvc.IActionResult ChangeSettingVideo(string id, [Microsoft.AspNetCore.Mvc.FromBody] User.Interfaces.JPlaylistVideoSetting m) {
+		[HttpPost]
+		[Route("settings/video")]
+		public IActionResult ChangeSettingVideo(string id, [FromBody] JPlaylistVideoSetting m) {
 			repo.ChangeSetting(id, m);
 			return Ok();
 		}
 		
-		[Microsoft.AspNetCore.Mvc.HttpPost]
-		[Microsoft.AspNetCore.Mvc.Route("settings/camera")]
-		public Microsoft.AspNetCore.Mvc.IActionResult ChangeSettingCamera(string id, [Microsoft.AspNetCore.Mvc.FromBody] User.Interfaces.JPlaylistCameraSetting m) {
+		[HttpPost]
+		[Route("settings/camera")]
+		public IActionResult ChangeSettingCamera(string id, [FromBody] JPlaylistCameraSetting m) {
 			repo.ChangeSetting(id, m);
 			return Ok();
 		}
