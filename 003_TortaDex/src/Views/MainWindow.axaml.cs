@@ -334,31 +334,31 @@ public partial class MainWindow : Window, IMainWindowHost
         // handled is set only for keys acted on here. The empty cases leave the message unhandled.
         switch (vk)
         {
-            case 0x5D:
-            case 0xAA:
+            case Consts.VK_APPS:
+            case Consts.VK_BROWSER_SEARCH:
                 handled = true;
                 Dispatcher.UIThread.InvokeAsync(() => overlayWindow!.ShowContextMenu());
                 break;
 
-            case 0xAC:
+            case Consts.BTN_HOME:
                 handled = true;
                 Dispatcher.UIThread.InvokeAsync(() =>
                 {
                     // Null instead of the current ID, as with BrowserHome. If nothing comes back,
                     // the overlay is cleared but playback is left running.
-                    var item1 = playlistService.GetNext(null);
-                    if (item1 == null)
+                    var item = playlistService.GetNext(null);
+                    if (item == null)
                     {
                         overlayWindow.ChangeOverlay(null);
                         return;
                     }
 
-                    onNext(item1);
+                    onNext(item);
                 });
                 break;
 
-            case 0xA7:
-            case 0xB0:
+            case Consts.BTN_FORW:
+            case Consts.VK_MEDIA_NEXT_TRACK:
                 handled = true;
                 Dispatcher.UIThread.InvokeAsync(() =>
                 {
@@ -371,15 +371,15 @@ public partial class MainWindow : Window, IMainWindowHost
                 });
                 break;
 
-            case 0xB3:
+            case Consts.VK_MEDIA_PLAY_PAUSE:
                 handled = true;
                 Dispatcher.UIThread.InvokeAsync(() =>
                 {
                     mediaPlayer.Pause();
                 });
                 break;
-            case 0xA6:
-            case 0xB1:
+            case Consts.BTN_BACK:
+            case Consts.VK_MEDIA_PREV_TRACK:
                 handled = true;
                 break;
             case 0xA8:
