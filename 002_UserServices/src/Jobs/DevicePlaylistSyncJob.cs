@@ -1,7 +1,7 @@
 using Quartz;
 using Shared;
+using User.Services.Services;
 using ILogger = Microsoft.Extensions.Logging.ILogger;
-using YtSync = User.Services.Services.BackendSyncClient;
 
 namespace User.Services.Jobs;
 
@@ -12,13 +12,13 @@ namespace User.Services.Jobs;
 [DisallowConcurrentExecution]
 internal sealed class DevicePlaylistSyncJob: IJob
 {
-    private YtSync fi;
+    private BackendSyncClient syncClient;
 
-    public DevicePlaylistSyncJob(YtSync sc) => fi = sc;
+    public DevicePlaylistSyncJob(BackendSyncClient syncClient) => this.syncClient = syncClient;
 
     public async Task Execute(IJobExecutionContext ctx)
     {
-        await fi.Process(ctx.CancellationToken);
+        await syncClient.Process(ctx.CancellationToken);
     }
 
     /// <summary>
@@ -28,14 +28,13 @@ internal sealed class DevicePlaylistSyncJob: IJob
     public static async Task Schedule(IScheduler s, ILogger logger)
     {
         var key = typeof(DevicePlaylistSyncJob).Name;
-        var keyId = $"{key}";
 
         // A scheduling failure, such as a job with this identity already existing, is only logged
         // as a warning and not rethrown.
         try
         {
             var job = JobBuilder.Create<DevicePlaylistSyncJob>()
-                    .WithIdentity(keyId, "user-group")
+                    .WithIdentity(key, "user-group")
                     .Build();
 
             var trigger = TriggerBuilder.Create()
@@ -47,7 +46,7 @@ internal sealed class DevicePlaylistSyncJob: IJob
         }
         catch (Exception x)
         {
-            logger.LogWarning("Failed to schedule '{0}' job: {1}", keyId, x.Message);
+            logger.LogWarning("Failed to schedule '{0}' job: {1}", key, x.Message);
         }
     }
 }
