@@ -21,23 +21,23 @@ namespace User.Services.Helpers
         private readonly ILogger<YTDownloader> loggerYTDownloader;
         private readonly IHubRepository hubRepository;
         private readonly ConfigGeneral config;
-        private readonly IPlaylistService s;
+        private readonly IPlaylistService playlistService;
         private readonly object lck = new();
         private readonly HashSet<DownloadItem> items = new();
-        private readonly Subject<DownloadItem> su = new();
-        private IDisposable sub;
+        private readonly Subject<DownloadItem> queue = new();
+        private IDisposable subscription;
 
-        public YTQueueDownloader(ILogger<YTQueueDownloader> logger, ILogger<YTDownloader> loggerYTDownloader, IHubRepository hubRepository, ConfigGeneral config, IPlaylistService s)
+        public YTQueueDownloader(ILogger<YTQueueDownloader> logger, ILogger<YTDownloader> loggerYTDownloader, IHubRepository hubRepository, ConfigGeneral config, IPlaylistService playlistService)
         {
             this.logger = logger;
             this.hubRepository = hubRepository;
             this.config = config;
             this.loggerYTDownloader = loggerYTDownloader;
-            this.s = s;
+            this.playlistService = playlistService;
             // Defer starts each download only when Merge subscribes to it, so the concurrency
             // limit governs when downloads actually begin. Each item's token source is disposed
             // once its download finishes.
-            this.sub = su.ObserveOn(TaskPoolScheduler.Default)
+            this.subscription = queue.ObserveOn(TaskPoolScheduler.Default)
                 .Select(item => Observable.Defer(() => download(item).ToObservable()))
                 .Merge(MAX_CONCURRENT)
                 .Subscribe(result =>
@@ -67,7 +67,7 @@ namespace User.Services.Helpers
                     return item;
                 }
                 
-                Result addResult = s.Add(Path.GetFileName(download.TargetFileName), download.Title);
+                Result addResult = playlistService.Add(Path.GetFileName(download.TargetFileName), download.Title);
                 if (addResult.TryGetError(out var addError))
                 {
                     logger.LogError("[{0}] Error adding file: {1}", item.url, addError);
@@ -110,7 +110,7 @@ namespace User.Services.Helpers
 
             // OnNext is called outside the lock; the subject alone decides the order in which
             // items are processed.
-            su.OnNext(item);
+            queue.OnNext(item);
             return true;
         }
 
