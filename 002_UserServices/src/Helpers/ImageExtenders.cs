@@ -72,9 +72,8 @@ internal static class ImageExtenders
 			if (img.Width <= thumbSize.Width && img.Height <= thumbSize.Width) return false;
 
 			var aspectRatio = Convert.ToDouble(img.Width) / Convert.ToDouble(img.Height);
-			var newSize2 = thumbSize;
-			newSize2.Height = (Int32)(thumbSize.Width / aspectRatio);
-			newSize = newSize2;
+			newSize = thumbSize;
+			newSize.Height = (Int32)(thumbSize.Width / aspectRatio);
 		}
 		// исходное изображение в портретном формате, оставляем только высоту
 		else

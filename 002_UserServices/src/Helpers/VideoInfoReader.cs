@@ -140,8 +140,7 @@ internal sealed class VideoInfoReader(ILogger<VideoInfoReader> logger)
 	{
 		try
 		{
-			var options = jsonOptions;
-			var ffprobe = JsonSerializer.Deserialize<FFProbeResponse>(jsonFileContent, options);
+			var ffprobe = JsonSerializer.Deserialize<FFProbeResponse>(jsonFileContent, jsonOptions);
 
 			if(ffprobe?.streams == null
 			|| ffprobe.streams.Length == 0

@@ -64,8 +64,7 @@ namespace User.Services.Services
 
             // A JSON body of "null" yields null, which the implicit conversion to Result does not
             // reject here.
-            var r = await response.Content.ReadFromJsonAsync<DPlaylist>();
-            return r;
+            return await response.Content.ReadFromJsonAsync<DPlaylist>();
         }
     }
 }
