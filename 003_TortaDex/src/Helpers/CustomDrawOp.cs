@@ -38,9 +38,9 @@ internal sealed class CustomDrawOp(Rect bounds, byte[] frame, Size imageSize) : 
             var ratio = bounds.Height / imageSize.Height;
             var width = (imageSize.Width) * ratio;
             var rem = bounds.Width - width;
-            var pi = (float)(rem / 2);
-            var noP = pi + width;
-            canvas.DrawBitmap(bitmap, new SKRect(pi, 0, (float)noP, (float)(bounds.Height)));
+            var left = (float)(rem / 2);
+            var right = left + width;
+            canvas.DrawBitmap(bitmap, new SKRect(left, 0, (float)right, (float)(bounds.Height)));
         }
     }
 
