@@ -126,7 +126,7 @@ internal sealed class VideoInfoReader(ILogger<VideoInfoReader> logger)
 		}
 
 		// GIFs skip ffmpeg and are resized within 320x240; null means the resize failed.
-		byte[]? resizedGif = ImageExtenders.ResizeImageIfRequired(File.ReadAllBytes(fileName), new Size(320, 240), logger);
+		byte[]? resizedGif = ImageExtenders.ResizeImageIfRequired(File.ReadAllBytes(fileName), new Size(Consts.THUMB_WIDTH, Consts.THUMB_HEIGHT), logger);
 		
 		if(resizedGif == null)
 			return Result.Failure<string>("Cannot generate thumbnail from GIF");

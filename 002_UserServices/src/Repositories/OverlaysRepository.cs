@@ -132,7 +132,7 @@ internal sealed class OverlaysRepository : IOverlaysRepository
 				{
 					var data = File.ReadAllBytes(filePath);
 
-					var thumb = ImageExtenders.ResizeImageIfRequired(data, new Size(320, 240), this.logger);
+					var thumb = ImageExtenders.ResizeImageIfRequired(data, new Size(Consts.THUMB_WIDTH, Consts.THUMB_HEIGHT), this.logger);
 					if (thumb == null)
 						return Result.Failure("Can't make thumbnail");
 
@@ -156,7 +156,7 @@ internal sealed class OverlaysRepository : IOverlaysRepository
 
 					var data = File.ReadAllBytes(imagePath);
 
-					var thumb = ImageExtenders.ResizeImageIfRequired(data, new Size(320, 240), this.logger);
+					var thumb = ImageExtenders.ResizeImageIfRequired(data, new Size(Consts.THUMB_WIDTH, Consts.THUMB_HEIGHT), this.logger);
 					if (thumb == null)
 						return Result.Failure("Can't make thumbnail");
 
