@@ -29,11 +29,11 @@ namespace User.Services.Services
         /// <summary>
         /// SystemInfo gives the device fingerprint, sent as the bearer token.
         /// </summary>
-        public BackendClient(HttpClient c, ConfigGeneral config,
+        public BackendClient(HttpClient httpClient, ConfigGeneral config,
                             SystemInfo systemInfo,
                             ILogger<BackendClient> logger)
         {
-            httpClient = c;
+            this.httpClient = httpClient;
             this.logger = logger;
 
             deviceFingerprint = systemInfo.DeviceFingerprint;

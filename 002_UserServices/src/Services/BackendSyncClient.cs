@@ -20,7 +20,7 @@ public sealed class BackendSyncClient(
     IPlaylistService playlistService,
     IOverlaysRepository overlaysRepository,
     ConfigGeneral config, 
-    HttpClient c, 
+    HttpClient httpClient, 
     GIF2PNGConverter gif2pngConverter,
     ILogger<BackendSyncClient> logger )
 {
@@ -207,7 +207,7 @@ public sealed class BackendSyncClient(
         // as "clip.tmp".
         string tempFileName = Path.ChangeExtension(localFileName, ".tmp");
         try {
-            using Stream stm = await c.GetStreamAsync(url, cancellationToken);
+            using Stream stm = await httpClient.GetStreamAsync(url, cancellationToken);
             logger.LogInformation("[{0}] {1} downloading [{2}]: {3}", fileNameOnly, prefix, url, localFileName);
             // The stream is closed before the move so the file is no longer held open when it is
             // renamed.
