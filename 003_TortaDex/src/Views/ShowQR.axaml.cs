@@ -3,11 +3,9 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using System;
-using System.CodeDom.Compiler;
-using System.Diagnostics.CodeAnalysis;
 
 namespace TortaDex.Views;
-public class ShowQR : Window
+public partial class ShowQR : Window
 {
     internal static String? CurrentIP { get; set; }
 
@@ -26,15 +24,6 @@ public class ShowQR : Window
 
             hideQRCode.Start();
             hideQRCode.Tick += OnTimerElapsed;
-        }
-        
-        
-        [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.9.0")]
-        [ExcludeFromCodeCoverage]
-        public void InitializeComponent(bool loadXaml = true)
-        {
-            if (loadXaml)
-                global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
         }
         
         
