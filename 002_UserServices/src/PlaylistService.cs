@@ -71,8 +71,8 @@ namespace User.Services
                 var tfn = Path.ChangeExtension(fn, ".jpg");
                 if (!File.Exists(tfn)) videoInfoReader.GenerateThumbnail(fn);
 
-                var af = Path.GetFileName(fn).ToLowerInvariant();
-                if (usedFiles.Contains(af))
+                var fileNameOnly = Path.GetFileName(fn).ToLowerInvariant();
+                if (usedFiles.Contains(fileNameOnly))
                 {
                     continue;
                 }
@@ -81,12 +81,12 @@ namespace User.Services
                 // still processed.
                 try
                 {
-                    logger.LogWarning("[{0}] File not in playlist, remove", af);
+                    logger.LogWarning("[{0}] File not in playlist, remove", fileNameOnly);
                     File.Delete(fn);
                 }
                 catch (Exception ex)
                 {
-                    logger.LogError("[{0}] Error deleting file: {1}", af, ex.Flatten().Message);
+                    logger.LogError("[{0}] Error deleting file: {1}", fileNameOnly, ex.Flatten().Message);
                 }
             }
         }
