@@ -6,9 +6,9 @@ namespace User.Interfaces;
 // MainWindow should implement
 public interface IMainWindowHost
 {    
-    void SetPause(SPlaylistItem id);
+    void SetPause(SPlaylistItem item);
     
-    void SetPlay(SPlaylistItem id, int? position);
+    void SetPlay(SPlaylistItem item, int? position);
 
     void SetClear();
     

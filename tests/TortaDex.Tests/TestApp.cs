@@ -20,8 +20,8 @@ public sealed class RecordingHost : IMainWindowHost
 {
     public readonly ConcurrentQueue<string> Calls = new();
 
-    public void SetPause(SPlaylistItem id) => Calls.Enqueue($"pause {id.ID}");
-    public void SetPlay(SPlaylistItem id, int? position) => Calls.Enqueue($"play {id.ID} {position}");
+    public void SetPause(SPlaylistItem item) => Calls.Enqueue($"pause {item.ID}");
+    public void SetPlay(SPlaylistItem item, int? position) => Calls.Enqueue($"play {item.ID} {position}");
     public void SetClear() => Calls.Enqueue("clear");
     public void ExecutePointerPressed(PointerPressedEventArgs e) { }
 }

@@ -568,11 +568,11 @@ public partial class MainWindow : Window, IMainWindowHost
         });
     }
 
-    public async void SetPlay(SPlaylistItem id, int? position)
+    public async void SetPlay(SPlaylistItem item, int? position)
     {
         await Dispatcher.UIThread.InvokeAsync(() =>
         {
-            if (viewModel.Current == id.ID && mediaPlayer.Length > 0 && position.HasValue)
+            if (viewModel.Current == item.ID && mediaPlayer.Length > 0 && position.HasValue)
             {
                 // position is in seconds and Length in milliseconds. Seeking 30 s into 120000 ms
                 // sets 0.25, and a paused item plays on from there. Another item, or one without a
@@ -582,7 +582,7 @@ public partial class MainWindow : Window, IMainWindowHost
             }
             else
             {
-                onNext(id);
+                onNext(item);
             }
         });
     }
