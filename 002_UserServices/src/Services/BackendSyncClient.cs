@@ -128,7 +128,6 @@ public sealed class BackendSyncClient(
             localPlaylist = localPlaylist with {
                 Items = [.. localPlaylist.Items.Where(p => p.ID != remoteItem.ID)]
             };
-            Path.Combine(config.VideoLocation, localFileNameOnly + ".*").Delete(logger);
         }
         // Saved once after the loop. Everything removed above is written in this one call.
         playlistRepository.Save(localPlaylist);
@@ -184,7 +183,6 @@ public sealed class BackendSyncClient(
             localPlaylist = localPlaylist with {
                 Items = [.. localPlaylist.Items.Where(p => p.ID != remoteItem.ID)]
             };
-            Path.Combine(localLocation, localFileNameOnly + ".*").Delete(logger);
         }
         overlaysRepository.Save(localPlaylist);
         return Result.Success();
