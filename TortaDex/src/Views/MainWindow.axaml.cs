@@ -211,7 +211,7 @@ public partial class MainWindow : Window, IMainWindowHost
         double position = 0;
         if (!string.IsNullOrWhiteSpace(current))
         {
-            if (current.StartsWith("rtsp://"))
+            if (getItemFromCache(current)?.IsCamera == true)
             {
                 SPlaylistItem? item = getItemFromCache(current);
                 if (item is not null)
@@ -468,9 +468,9 @@ public partial class MainWindow : Window, IMainWindowHost
 
     private void onNextFileOrCamera(SPlaylistItem item)
     {
-        // Camera items are recognised by their ID prefix but opened from CameraSettings, forcing
-        // RTSP over TCP. Files are resolved relative to config.VideoLocation.
-        using var media = item.ID.StartsWith("rtsp://")
+        // Camera items are recognised by their IsCamera flag and opened from CameraSettings,
+        // forcing RTSP over TCP. Files are resolved relative to config.VideoLocation.
+        using var media = item.IsCamera
             ? new Media(
                 libVLC,
                 item.CameraSettings!,
